@@ -1,0 +1,9 @@
+namespace ucore_emulator.core
+{
+    class hcore_definitions
+    {
+        public hcore_definitions()
+        {
+        }        
+    }
+}

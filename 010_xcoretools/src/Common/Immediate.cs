@@ -1,0 +1,22 @@
+using System;
+
+namespace xcore_tools.Common {
+    public class Immediate {
+        public static int translate(int din, int widthBits, bool signed, bool cut, bool noTest = false) {
+            // internal representation of immediate values
+            int maxVal = (1 << widthBits) - 1;
+            // Example for widthBits 8: signed accepts -128 .. 127 and unsigned accepts 0 .. 255.
+            int maxUnsigned = signed ? ((1 << widthBits) - 1) / 2 : (1 << widthBits) - 1;
+            int minVal = signed ? -((1 << widthBits) / 2) : 0;
+            // cut masks din to its low widthBits bits before the range check, so an unsigned value
+            // that is too wide wraps and passes.
+            if (cut) {
+                din = din & maxVal;
+            }
+            if (din < minVal || din > maxUnsigned) {
+                throw new Exception(String.Format("Illegal immediate value  '" + din + "' type {0} range is ({1} .. {2})", signed ? "signed" : "unsigned", minVal, maxUnsigned));
+            }
+            return din;
+        }
+    }
+}
