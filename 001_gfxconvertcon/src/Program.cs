@@ -18,7 +18,7 @@ namespace gfx_convert_con {
             int byteWidth = 32;
             uint code = 0;
             int forcedLength = 0;
-            Outputformats_e outFormat = Outputformats_e.Ecount;
+            Outputformats_e outFormat = Outputformats_e.UNKNOWN;
 
             // With no arguments at all, only the usage text is printed.
             int argCount = args.Length;
@@ -173,65 +173,65 @@ namespace gfx_convert_con {
             }
 
 
-            // Ecount is used as the "no match" value. The names are matched exactly and
+            // UNKNOWN is used as the "no match" value. The names are matched exactly and
             // case-sensitively, so "linear_8" is rejected.
-            outFormat = Outputformats_e.Ecount;
+            outFormat = Outputformats_e.UNKNOWN;
             switch (format) {
                 case "Linear_32_8X8R8G8B":
-                    outFormat = Outputformats_e.Linear_32bit_8x8R8G8B;
+                    outFormat = Outputformats_e.Linear_32Bit_8X8R8G8B_ColorFormat;
                     break;
                 case "Linear_16_4X4R4G4B":
-                    outFormat = Outputformats_e.Linear_16bit_4x4R4G4B;
+                    outFormat = Outputformats_e.Linear_16Bit_4X4R4G4B_ColorFormat;
                     break;
                 case "Linear_16_1A5R5G5B":
-                    outFormat = Outputformats_e.Linear_16bit_1A5R5G5B;
+                    outFormat = Outputformats_e.Linear_16Bit_1A5R5G5B_ColorFormat;
                     break;
                 case "Linear_16_1A3C4R4G4B":
-                    outFormat = Outputformats_e.Linear_16bit_1A3C4R4G4B;
+                    outFormat = Outputformats_e.Linear_16Bit_1A3C4R4G4B_ColorFormat;
                     break;
                 case "Linear_16_5R6G5B":
-                    outFormat = Outputformats_e.Linear_16bit_5r6G5B;
+                    outFormat = Outputformats_e.Linear_16Bit_5R6G5B_ColorFormat;
                     break;
                 case "Linear_1":
-                    outFormat = Outputformats_e.Linear_1bit;
+                    outFormat = Outputformats_e.Linear_1BitColor;
                     break;
                 case "Linear_4":
-                    outFormat = Outputformats_e.Linear_4bit;
+                    outFormat = Outputformats_e.linear_4BitColor;
                     break;
                 case "Linear_8":
-                    outFormat = Outputformats_e.Linear_8bit;
+                    outFormat = Outputformats_e.linear_8BitColor;
                     break;
                 case "Tile_16x16x4":
-                    outFormat = Outputformats_e.Tile_16x16_4bit;
+                    outFormat = Outputformats_e.Tiled_16x16PixelBlock_4BitColor;
                     break;
                 case "Tile_8x8x4":
-                    outFormat = Outputformats_e.Tile_8x8_4bit;
+                    outFormat = Outputformats_e.Tiled_8x8PixelBlock_4BitColor;
                     break;
                 case "Tile_16x16x8":
-                    outFormat = Outputformats_e.Tile_16x16_8bit;
+                    outFormat = Outputformats_e.Tiled_16x16PixelBlock_8BitColor;
                     break;
                 case "Tile_8x8x8":
-                    outFormat = Outputformats_e.Tile_8x8_8bit;
+                    outFormat = Outputformats_e.Tiled_8x8PixelBlock_8BitColor;
                     break;
             }
 
-            if (outFormat == Outputformats_e.Ecount) {
+            if (outFormat == Outputformats_e.UNKNOWN) {
                 print("error: unknown format!\n");
                 return;
             }
 
             // An unknown -w type stops here, before the source image is opened or any output is
             // produced.
-            writeMode_t wType = writeMode_t.Raw;
+            writeMode_t wType = writeMode_t.RAW;
             switch (wFormat) {
                 case "MIF":
-                    wType = writeMode_t.Mif;
+                    wType = writeMode_t.MIF;
                     break;
                 case "RAW":
-                    wType = writeMode_t.Raw;
+                    wType = writeMode_t.RAW;
                     break;
                 case "ASM":
-                    wType = writeMode_t.Assembler;
+                    wType = writeMode_t.ASM;
                     break;
                 case "C":
                     wType = writeMode_t.C;

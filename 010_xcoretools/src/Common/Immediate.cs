@@ -2,7 +2,7 @@ using System;
 
 namespace xcore_tools.Common {
     public class Immediate {
-        public static int translate(int din, int widthBits, bool signed, bool cut, bool noTest = false) {
+        public static int translate(int din, int widthBits, bool signed, bool cut = false, bool noTest = false) {
             // internal representation of immediate values
             int maxVal = (1 << widthBits) - 1;
             // Example for widthBits 8: signed accepts -128 .. 127 and unsigned accepts 0 .. 255.

@@ -121,7 +121,7 @@ namespace hcore_assembler_library.Opcode
                 new HOpcodeDescription("rsub"    , 0x18, true  , true , HOpcodeExecutionPath_e.inOrder),
                 new HOpcodeDescription("stc"     , 0x19, false , true , HOpcodeExecutionPath_e.memoryOutOfOrder),
                 new HOpcodeDescription("roe"     , 0x1a, false , true , HOpcodeExecutionPath_e.inOrder),
-                new HOpcodeDescription("idle"    , 0x19, false , true , HOpcodeExecutionPath_e.inOrder),
+                new HOpcodeDescription("idle"    , 0x2d, false , true , HOpcodeExecutionPath_e.inOrder),
                 new HOpcodeDescription("dump"    , 0x2e, false , true , HOpcodeExecutionPath_e.inOrder),
                 new HOpcodeDescription("fead"    , 0x2f, false , true , HOpcodeExecutionPath_e.inOrder),
                 new HOpcodeDescription("nop"     , 0x2f, false , true , HOpcodeExecutionPath_e.inOrder),
@@ -149,7 +149,7 @@ namespace hcore_assembler_library.Opcode
                 if (!m_idBased.ContainsKey(op.id))
                     m_idBased[op.id] = new SortedDictionary<bool, HOpcodeDescription>();
 
-                // When two names share an id and a CC flag (mul/mul_fead, nop/fead, stc/idle), the
+                // When two names share an id and a CC flag (mul/mul_fead, nop/fead), the
                 // later entry wins, so trace() prints the last name listed for that id.
                 m_idBased[op.id][op.hasCC] = op;
             }
@@ -338,13 +338,13 @@ namespace hcore_assembler_library.Opcode
                         // In the 7-bit immediate forms, the flag passed to translate is true where
                         // the immediate replaces C and false where it replaces A.
                         int immTmp = Immediate.translate((int)m_imm, 7, true);
-                        imm = (int)m_rb << 14 | (int)m_ra << 7 | (int)immTmp << 0;
+                        imm = (int)m_rb << 14 | (int)m_ra << 7 | (immTmp & 0x7f) << 0;
                         break;
                     }
                 case 2:
                     {
                         int immTmp = Immediate.translate((int)m_imm, 7, true);
-                        imm = (int)m_rc << 14 | (int)m_ra << 7 | (int)immTmp << 0;
+                        imm = (int)m_rc << 14 | (int)m_ra << 7 | (immTmp & 0x7f) << 0;
                         break;
                     }
                 case 3:

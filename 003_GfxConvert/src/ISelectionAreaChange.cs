@@ -1,0 +1,7 @@
+namespace GfxConvert
+{
+    public interface ISelectionAreaChange
+    {
+        void changed();
+    }
+}
