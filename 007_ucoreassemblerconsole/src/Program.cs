@@ -54,13 +54,13 @@ namespace ucore_assembler_console
                 switch (args[n])
                 {
                     case "-smif":
-                        storeTypes.Add(Assembler.storeTypes_t.STORE_MIF);
+                        storeTypes.Add(Assembler.storeTypes_t.st_mif);
                         break;
                     case "-sraw":
-                        storeTypes.Add(Assembler.storeTypes_t.STORE_RAW);
+                        storeTypes.Add(Assembler.storeTypes_t.st_raw);
                         break;
                     case "-sdebug":
-                        storeTypes.Add(Assembler.storeTypes_t.STORE_DEBUG);
+                        storeTypes.Add(Assembler.storeTypes_t.st_debug);
                         break;
                     case "-wkey":
                         waitForKey = true;

@@ -4,7 +4,6 @@ using System.Linq;
 using ucore_assembler_library.Data;
 using xcore_tools;
 using xcore_tools.Common;
-using xcore_tools.Data.Macro;
 using System.Text.RegularExpressions;
 
 namespace ucore_assembler_library
@@ -373,9 +372,7 @@ namespace ucore_assembler_library
 
                 if (op.checkHazard(warningLevel, opcodes_cleaned, pos, out msg))
                 {
-                    // The source line number is shown 1-based here, while the error messages above
-                    // print line.line as it is stored.
-                    print(msg + " detected at Line " + (op.line.line + 1) + " in File " + op.line.filename + "\n");
+                    print(msg + " detected at Line " + op.line.line + " in File " + op.line.filename + "\n");
                 }
             }
 

@@ -11,6 +11,7 @@ namespace ucore_assembler_library.Data
     /// One instance holds one parsed or decoded instruction, plus its hazard flags and pc. The
     /// pattern and opcode tables are static and shared by all instances.
     /// </summary>
+    [Serializable]
     public class Opcode : bitExtraction, IOpcode<ushort>
     {
         public enum hazardCheckType_t
@@ -68,6 +69,7 @@ namespace ucore_assembler_library.Data
         private static List<parsePattern<patternType_t>> m_parsePatterns = null;
 
         private Labels m_labels;
+        [NonSerialized]
         private IPrint m_iprint;
 
         // HSC Data

@@ -77,6 +77,7 @@ namespace xcore_tools.Common {
         }
     }
 
+    [Serializable]
     public class bitExtraction {
         // sign-extend words to signed 32-bit int & signed 64-bit int
         protected static Int32 exts(ushort din, int w) {
