@@ -13,6 +13,7 @@ namespace ucore_emulator {
 	using ucore_emulator.core.components.extMemory;
 	using memory = ucore_emulator.core.components.memory;
 	using NAudio.Dsp;
+	using SDCard = ucore_emulator.core.components.extMemory.SDCard;
 
 	public partial class ucore_form : Form, IPrint {
 

@@ -6,7 +6,6 @@ using ucore_emulator.core.components.extMemory;
 using ucore_emulator.core.components.memory.ctrl;
 using ucore_emulator.core.components.video;
 using ucore_emulator.common;
-using ucore_emulator.core.components.peripheral;
 
 namespace ucore_emulator.core
 {
@@ -493,11 +492,11 @@ namespace ucore_emulator.core
             }
             if (s1.Length == 0)
             {
-                s1 = string.Format("UCore stop (pc = ${0:X4})" + "\n", ucore_emulator.core.components.ucore.stage_execute.m_pc);
+                s1 = string.Format("UCore stop (pc = ${0:X4})" + "\n", this.m_ucore.stage_execute.m_pc);
             }
             else
             {
-                s1 = string.Format("UCore stop (pc = ${0:X4})" + " at error '{1}'\n", ucore_emulator.core.components.ucore.stage_execute.m_pc, s1);
+                s1 = string.Format("UCore stop (pc = ${0:X4})" + " at error '{1}'\n", this.m_ucore.stage_execute.m_pc, s1);
             }
             print(s1);
             this.m_ucoreFormUpdateTimer.Change(0, emulator.m_defaultDebugGUIRate);
@@ -616,6 +615,8 @@ namespace ucore_emulator.core
             else if (ethread.ThreadState == System.Threading.ThreadState.Unstarted || ethread.ThreadState == System.Threading.ThreadState.Stopped)
             {
                 ethread = new Thread(threadMainFunction);
+                // background threads end with the program when its window closes
+                ethread.IsBackground = true;
                 switch (mode)
                 {
                     case internalThreadModes.I_STEP:

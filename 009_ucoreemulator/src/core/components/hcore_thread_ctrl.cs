@@ -4,7 +4,6 @@ using ucore_emulator.core;
 using ucore_emulator.core.stages_hcore;
 using xcore_tools;
 using ucore_emulator.core.components.stages;
-using ucore_emulator.core.stages_hcore.s4_execute;
 
 namespace ucore_emulator.core.components
 {

@@ -1,4 +1,3 @@
-using xcore_tools.SGIGfx;
 using xcore_tools.Common;
 
 namespace ucore_emulator.core.components  

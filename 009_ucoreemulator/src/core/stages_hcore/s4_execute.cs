@@ -259,7 +259,7 @@ namespace ucore_emulator.core.stages_hcore
                 // Instructions are 2 bytes wide. A skip keeps npc at pc, so the same slot is
                 // presented again next cycle.
                 npc =pc+2;
-                if ((din.condition_out == hcondition_t.hcc_tt) ||
+                if ((din.condition_out == hcondition_t.hcc_ever) ||
                      ((din.condition_out == hcondition_t.hcc_ts) && (t)) ||
                      ((din.condition_out == hcondition_t.hcc_tc) && (!t)))
                 {
@@ -271,7 +271,7 @@ namespace ucore_emulator.core.stages_hcore
                     }
                 }
 
-                if ((din.condition_out == hcondition_t.hcc_tt) ||
+                if ((din.condition_out == hcondition_t.hcc_ever) ||
                      ((din.condition_out == hcondition_t.hcc_ts) && (t)) ||
                      ((din.condition_out == hcondition_t.hcc_tc) && (!t)))
                 {

@@ -88,7 +88,7 @@ namespace ucore_emulator.core.components.extMemory
             // set before this reset.
             for (int i = 0; i < m_size; i++)
             {
-                if (m_clearMode == clearMode_t.random)
+                if (m_clearMode == clearMode_t.RANDOM)
                 {
                     m_mem[i] = (UInt16)r.Next();
                 }

@@ -3,8 +3,7 @@ using System.Linq;
 using xcore_tools;
 using xcore_tools.Common;
 using ucore_emulator.core.components.memory.ctrl;
-using ucore_emulator.core.stages_hcore.s4_execute;
-using ucore_emulator.core.stages.s4_execute.interrupt;
+using static ucore_emulator.core.stages_hcore.s4_execute;
 using ucore_emulator.core.components.video;
 
 namespace ucore_emulator.core.components.memory

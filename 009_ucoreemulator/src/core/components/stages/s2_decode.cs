@@ -10,6 +10,14 @@ namespace ucore_emulator.core.components.stages
     public class s2_decode : bitExtraction, IStage
     {
         /// <summary>
+        /// bitCount bits of value from startBit upwards, e.g. getBits(v, 11, 4) is bits 14..11.
+        /// </summary>
+        static ushort getBits(ushort value, int startBit, int bitCount)
+        {
+            return extr(value, startBit + bitCount - 1, startBit);
+        }
+
+        /// <summary>
         /// Holds a validity flag and a decoded result for one entry. The table below has one line
         /// for each possible 16-bit value.
         /// </summary>

@@ -1,7 +1,5 @@
 namespace ucore_emulator.core.components.stages {
     using core;
-    using core.components.alu;
-    using core.components.decode;
 
     /*----------------------------------------------------------------------------
     /* S3: ALU

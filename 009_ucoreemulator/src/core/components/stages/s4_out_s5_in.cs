@@ -1,8 +1,6 @@
 namespace ucore_emulator.core.components.stages {
     using System;
     using core;
-    using core.components.alu;
-    using core.components.decode;
 
     /*----------------------------------------------------------------------------
     /* S4: Memory RW

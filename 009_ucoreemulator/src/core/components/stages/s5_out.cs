@@ -1,7 +1,5 @@
 namespace ucore_emulator.core.components.stages {
     using core;
-    using core.components.alu;
-    using core.components.decode;
 
     public class s5_out : IStageSignals<s5_out> {
         public ushort debug_pc;

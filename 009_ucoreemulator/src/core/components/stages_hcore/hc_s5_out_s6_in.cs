@@ -1,7 +1,5 @@
 using ucore_emulator.core.components.stages;
 
-using U = ucore_emulator.common.Utilities;
-using X = ucore_emulator.common.XMath;
 
 namespace ucore_emulator.core.components.stages_hcore
 {

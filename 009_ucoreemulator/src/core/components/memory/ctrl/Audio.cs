@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using xcore_tools.Common;
 using System.Windows.Forms;
+using NAudio.Wave;
 using xcore_tools;
 
 namespace ucore_emulator.core.components.memory.ctrl
@@ -163,12 +164,11 @@ namespace ucore_emulator.core.components.memory.ctrl
                     // pop dac fifo and output to speaker
                     UInt64 fifoEntry = m_dacFifo.Dequeue();
 
-                    // extract left and right data (max 23bit)
+                    // extract left (bits 63..40) and right (bits 39..16) data (max 23bit)
                     UInt32 highData = (UInt32)extr(fifoEntry, 63, 40);
-                    // Both channels are taken from bits 40 to 63, so left and right always get the
-                    // same value.
+                    UInt32 lowData = (UInt32)extr(fifoEntry, 39, 16);
                     Int32 signedHighData = exts(highData, 23);
-                    Int32 signedLowData =  exts(highData, 23);
+                    Int32 signedLowData =  exts(lowData, 23);
 
                     // disable audio when first bit is zero
                     UInt64 command = extr(fifoEntry, 15, 8);
@@ -180,9 +180,9 @@ namespace ucore_emulator.core.components.memory.ctrl
                     if (m_dacEnabled)
                     {
                         if (enableRealAudio)
-                            m_audioRaw.pushLRData(signedLowData, signedHighData);
-                        m_audioOut[0, m_audioOutCount] = signedLowData;
-                        m_audioOut[1, m_audioOutCount] = signedHighData;
+                            m_audioRaw.pushLRData(signedHighData, signedLowData);
+                        m_audioOut[0, m_audioOutCount] = signedHighData;
+                        m_audioOut[1, m_audioOutCount] = signedLowData;
                         m_audioOutCount++;
                         // Wraps the ring index. If the mask shrinks below the current index, the
                         // index wraps down on the next sample.

@@ -1,4 +1,3 @@
-using ucore_emulator.core.components.stages.mem_extensions;
 using xcore_tools;
 
 namespace ucore_emulator.core.components.stages.execute_extensions
