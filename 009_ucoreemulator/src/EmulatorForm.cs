@@ -22,6 +22,7 @@ namespace ucore_emulator {
 		private ToolStrip toolStrip;
 		private PictureBox pictureBoxScreen;
 		private TextBox textBoxLog;
+		private bool m_framePending;
 
 		public EmulatorForm() {
 			InitializeComponent();
@@ -105,14 +106,15 @@ namespace ucore_emulator {
 
 		/// <summary>
 		/// Shows the frame the video unit has just drawn: visibleWidth() x visibleHeight() pixels
-		/// of 0x00RRGGBB.
+		/// of 0x00RRGGBB. Frames that come while the last one is not shown yet are dropped.
 		/// </summary>
 		public void verticalBlank() {
 			int width = m_emulator.videoComponent.visibleWidth();
 			int height = m_emulator.videoComponent.visibleHeight();
-			if (width <= 0 || height <= 0 || !IsHandleCreated) {
+			if (width <= 0 || height <= 0 || !IsHandleCreated || m_framePending) {
 				return;
 			}
+			m_framePending = true;
 			var bitmap = new Bitmap(width, height, PixelFormat.Format32bppRgb);
 			var data = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppRgb);
 			uint[] buffer = m_emulator.videoComponent.getScreenBuffer();
@@ -126,6 +128,7 @@ namespace ucore_emulator {
 				if (old != null) {
 					old.Dispose();
 				}
+				m_framePending = false;
 			}));
 		}
 	}

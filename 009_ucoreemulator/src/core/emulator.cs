@@ -615,8 +615,6 @@ namespace ucore_emulator.core
             else if (ethread.ThreadState == System.Threading.ThreadState.Unstarted || ethread.ThreadState == System.Threading.ThreadState.Stopped)
             {
                 ethread = new Thread(threadMainFunction);
-                // background threads end with the program when its window closes
-                ethread.IsBackground = true;
                 switch (mode)
                 {
                     case internalThreadModes.I_STEP:

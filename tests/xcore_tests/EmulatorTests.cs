@@ -1,0 +1,205 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using hcore_assembler_library;
+using ucore_emulator;
+using Xunit;
+
+namespace xcore_tests
+{
+    /// <summary>One main window on its own UI thread, shared by the emulator tests.</summary>
+    public class EmulatorFixture : IDisposable
+    {
+        public EmulatorForm form;
+
+        public EmulatorFixture()
+        {
+            var shown = new ManualResetEvent(false);
+            Exception error = null;
+            var ui = new Thread(() =>
+            {
+                try
+                {
+                    form = new EmulatorForm();
+                    form.Shown += (s, e) => shown.Set();
+                    Application.Run(form);
+                }
+                catch (Exception e)
+                {
+                    error = e;
+                    shown.Set();
+                }
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            Assert.True(shown.WaitOne(60000));
+            Assert.Null(error);
+        }
+
+        public void Dispose()
+        {
+            form.Invoke((MethodInvoker)form.Close);
+        }
+    }
+
+    public class EmulatorTests : IClassFixture<EmulatorFixture>
+    {
+        readonly EmulatorForm form;
+
+        public EmulatorTests(EmulatorFixture fixture)
+        {
+            form = fixture.form;
+            Stop();
+            Click("reset");
+        }
+
+        /// <summary>Stops a running emulator and waits until the ucore no longer clocks.</summary>
+        void Stop()
+        {
+            Click("stop");
+            ulong cycles;
+            do
+            {
+                cycles = form.emulator.ucore.m_cycleCount;
+                Thread.Sleep(100);
+            } while (cycles != form.emulator.ucore.m_cycleCount);
+        }
+
+        T Ui<T>(Func<T> f) { return (T)form.Invoke(f); }
+
+        void Click(string button)
+        {
+            form.Invoke((MethodInvoker)(() => form.Controls.OfType<ToolStrip>().First().Items.Cast<ToolStripItem>().First(i => i.Text == button).PerformClick()));
+        }
+
+        static bool Wait(Func<bool> condition, int ms = 20000)
+        {
+            for (var end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
+                if (condition())
+                    return true;
+            return condition();
+        }
+
+        ushort Mem(uint adr) { return form.emulator.ucore.bus.ucore1MainMemory.read(adr); }
+
+        /// <summary>Assembles with ucore_assembler_console -sraw and loads the RAW through the main window.</summary>
+        void Load(string source)
+        {
+            string dir = UcoreAssemblerConsoleTests.Dir();
+            UcoreAssemblerConsoleTests.Assemble(dir, source, "-sraw -stlength 64");
+            Assert.True(Ui(() => form.loadProgram(Path.Combine(dir, "out.raw"))));
+            Click("reset");
+        }
+
+        const string Loop = "loop\tbr loop\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n";
+
+        [Fact]
+        public void StartsWithItsWindowAndLog()
+        {
+            Assert.True(Ui(() => form.Visible));
+            Assert.Contains("ucore reset\n", form.log);
+            Assert.True(Wait(() => Ui(() => form.Controls.OfType<TextBox>().First().Text).Contains("ucore reset")));
+        }
+
+        [Fact]
+        public void LoadedProgramRunsStepsAndResets()
+        {
+            Load("start\tmovei r1, $34\n\tnop\n\tmoveih r1, $12\n\tmovei r2, $40\n\tnop\n\tst r2, r1\n" + Loop);
+            Assert.Equal(0x0134, Mem(0));
+            Click("step");
+            Assert.True(Wait(() => form.emulator.ucore.m_cycleCount == 2));
+            Click("run");
+            Assert.True(Wait(() => Mem(0x40) == 0x1234));
+            Stop();
+            Assert.Equal(0x1234, form.emulator.ucore.regs[1]);
+            Assert.Equal(0x40, form.emulator.ucore.regs[2]);
+            Click("reset");
+            Assert.Equal(1UL, form.emulator.ucore.m_cycleCount);
+        }
+
+        [Fact]
+        public void KeyPressReachesTheGuest()
+        {
+            Load("start\tmovei r1, $30\n\tnop\n\tmoveih r1, $80\n\tmovei r2, $40\nwait\trqldi r1, 0\n\tnop\n\tnop\n\tld r3\n\tnop\n\tst r2, r3\n\tbr wait\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n");
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.regs[2] == 0x40));
+            form.Invoke((MethodInvoker)(() => typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new KeyEventArgs(Keys.A) })));
+            Assert.True(Wait(() => (Mem(0x40) & 0x1FF) == 0x011C));
+        }
+
+        [Fact]
+        public void TimerInterruptRunsItsHandler()
+        {
+            Load("start\tbr main\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n\t.org 16\nirq\taddi r5, 1\n\trti\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n" +
+                 "\t.org 32\nmain\tmovei r1, $08\n\tmovei r3, 1\n\tmoveih r1, $80\n\tmovei r4, 0\n\tst r1, r3\n" +
+                 "\taddi r1, 2\n\tmovei r3, $40\n\tnop\n\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r4\n" +
+                 "\taddi r1, 1\n\tmovei r3, 5\n\tnop\n\tst r1, r3\n\tsei\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.stage_execute.m_irqCount > 2 && form.emulator.ucore.regs[5] > 2));
+            // reset leaves the control registers: mask the timer and stop it for the other tests
+            Stop();
+            form.emulator.ucore.bus.write(0x8008, 0);
+            form.emulator.ucore.bus.write(0x800c, 2);
+        }
+
+        [Fact]
+        public void ReleasedHcoreRunsFromSdram()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "start nop\n move r1, 85\n move r2, 88\nloop br loop\n nop\n nop\n nop\n nop\n nop\n");
+            var assembler = new HCoreAssembler(new Log()) { sourceFile = file };
+            assembler.parse(new Dictionary<string, string>(), false);
+            // hcore 0: pc $DF100000 (config 0 and 1), then 0xFF releases the reset
+            Load("start\tmovei r1, $3c\n\tnop\n\tmoveih r1, $80\n\tmovei r2, $10\n\tmovei r3, 0\n\tmoveih r2, $df\n" +
+                 "\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r2\n\taddi r1, 1\n\tnop\n\tst r1, r3\n" +
+                 "\tsubi r1, 3\n\tmovei r4, $ff\n\tnop\n\tst r1, r4\n\taddi r1, 2\n\tnop\n\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r3\n" + Loop);
+            var words = assembler.assembleAndGetData();
+            for (int i = 0; i < words.Count; i++)
+                form.emulator.getExtBus().write(0xDF100000 + 2 * (uint)i, words[i]);
+
+            Click("run");
+            Assert.True(Wait(() => form.emulator.getHCore(0).getRegValue(2) == 88));
+            Assert.Equal(85u, form.emulator.getHCore(0).getRegValue(1));
+        }
+
+        [Fact]
+        public void FrameReachesTheScreen()
+        {
+            // video reads SRAM from $F0000000, two RGB565 pixels a word
+            form.emulator.getExtBus().write(0xF0000000, 0xF800001Fu);
+            Click("step");
+            Assert.True(Wait(() => Ui(() => form.screen != null && ((Bitmap)form.screen).GetPixel(0, 0).ToArgb() == unchecked((int)0xFFF80000))));
+            Assert.Equal(unchecked((int)0xFF0000F8), Ui(() => ((Bitmap)form.screen).GetPixel(1, 0).ToArgb()));
+            Assert.Equal(new Size(360, 225), Ui(() => form.screen.Size));
+        }
+
+        [Fact]
+        public void DebugWindowUpdateFillsItsViews()
+        {
+            Load("start\tmovei r1, $34\n\tmovei r2, $40\n\tnop\n\tst r2, r1\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => Mem(0x40) == 0x34));
+            Stop();
+            Click("debug");
+            var debug = Ui(() => Application.OpenForms.OfType<ucore_form>().First());
+            debug.update();
+            Func<string, string> text = name => Ui(() => debug.Controls.Find(name, true).First().Text);
+            Assert.Equal("0034", text("maskedTextBoxR1"));
+            Assert.Equal("0040", text("maskedTextBoxR2"));
+            Assert.Equal("1440 x 900 at 16 Bit [5R 6G 5B] in 16 Bit word; drawed is 360 x 225", text("textBoxVideoSetup"));
+            Assert.StartsWith("STIMER_", text("t1_state"));
+            Assert.StartsWith("Ucore analyse is disabled", text("textBox_UcoreAnalyse"));
+            var memory = Ui(() => (DataGridView)debug.Controls.Find("dataGridViewMemory", true).First());
+            Assert.Equal(1024, Ui(() => memory.RowCount));
+            Assert.Equal("00000040", Ui(() => memory.Rows[4].Cells[0].FormattedValue));
+            Assert.Equal("0034", Ui(() => memory.Rows[4].Cells[1].FormattedValue));
+            Ui(() => ((NumericUpDown)debug.Controls.Find("numericUpDownMV64kOffset", true).First()).Value = 1);
+            Assert.Equal(0, Ui(() => memory.RowCount));
+        }
+    }
+}
