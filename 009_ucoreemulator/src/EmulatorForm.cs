@@ -1,19 +1,25 @@
 namespace ucore_emulator {
 	using System;
+	using System.Collections.Generic;
 	using System.Drawing;
 	using System.Drawing.Imaging;
+	using System.IO;
 	using System.Runtime.InteropServices;
+	using System.Runtime.Serialization.Formatters.Binary;
 	using System.Text;
 	using System.Windows.Forms;
 	using ucore_emulator.common;
 	using ucore_emulator.core;
+	using ucore_emulator.core.components.memory.ctrl;
 	using ucore_emulator.core.components.video;
 	using ucore_emulator.Load;
+	using ucore_assembler_library;
 	using xcore_tools;
 
 	/// <summary>
-	/// The main window: the screen of the video unit, the log of what the emulator prints, and a
-	/// toolbar to load a program and run it. Keys pressed here go to the board's keyboard.
+	/// The main window: the screen of the video unit, the board, the log of what the emulator
+	/// prints, and a toolbar to load a program, a flash image and an SD card image and to run the
+	/// program. Keys pressed here go to the board's keyboard.
 	/// </summary>
 	public class EmulatorForm : Form, IPrint, IVideoEvent {
 		private emulator m_emulator;
@@ -23,10 +29,19 @@ namespace ucore_emulator {
 		private PictureBox pictureBoxScreen;
 		private TextBox textBoxLog;
 		private bool m_framePending;
+		private ToolStripComboBox comboBoxHCores;
+		private Label labelLeds;
+		private Label labelHex;
+		private Label labelKeyboard;
+		private CheckBox[] checkBoxSwitches = new CheckBox[19];
+		private Timer timerBoard;
 
 		public EmulatorForm() {
 			InitializeComponent();
 			m_emulator = new emulator(this, this, m_scanCodeTranslator);
+			comboBoxHCores.SelectedItem = (int)m_emulator.hcoreCount;
+			comboBoxHCores.SelectedIndexChanged += comboBoxHCores_SelectedIndexChanged;
+			timerBoard.Start();
 		}
 
 		public emulator emulator { get { return m_emulator; } }
@@ -43,9 +58,34 @@ namespace ucore_emulator {
 			toolStrip.Items.Add(new ToolStripButton("stop", Properties.Resources.stopIcon, (s, e) => act(m_emulator.stop)));
 			toolStrip.Items.Add(new ToolStripButton("reset", Properties.Resources.resetIcon, (s, e) => act(m_emulator.reset)));
 			toolStrip.Items.Add(new ToolStripButton("debug", Properties.Resources.ucore, (s, e) => m_emulator.showUcoreForm()));
+			toolStrip.Items.Add(new ToolStripButton("load flash", Properties.Resources.flashLoad, (s, e) => openFile("RAW image (*.raw)|*.raw|all files|*.*", file => loadFlash(file))));
+			toolStrip.Items.Add(new ToolStripButton("SD card", Properties.Resources.ucore1Assemble_LoadSDCard, (s, e) => openFile("SD card image (*.img)|*.img|all files|*.*", loadSDCard)));
+			var sound = new ToolStripButton("sound") { CheckOnClick = true };
+			sound.CheckedChanged += (s, e) => m_emulator.ucore.bus.ctrlMemory.audio.enableRealAudio = sound.Checked;
+			toolStrip.Items.Add(sound);
+			toolStrip.Items.Add(new ToolStripLabel("hcores"));
+			comboBoxHCores = new ToolStripComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+			for (int i = 1; i <= 16; i++) {
+				comboBoxHCores.Items.Add(i);
+			}
+			toolStrip.Items.Add(comboBoxHCores);
+			var board = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 220, FlowDirection = FlowDirection.TopDown };
+			labelLeds = new Label { AutoSize = true, Font = new Font(FontFamily.GenericMonospace, 8) };
+			labelHex = new Label { AutoSize = true, Font = labelLeds.Font };
+			labelKeyboard = new Label { AutoSize = true };
+			board.Controls.AddRange(new Control[] { labelLeds, labelHex, labelKeyboard, new Label { Text = "switches", AutoSize = true } });
+			for (int i = 0; i < checkBoxSwitches.Length; i++) {
+				int sw = i;
+				checkBoxSwitches[i] = new CheckBox { Text = "SW" + i, AutoSize = true };
+				checkBoxSwitches[i].CheckedChanged += (s, e) => m_emulator.boardCtrl.set_sw(sw, checkBoxSwitches[sw].Checked);
+				board.Controls.Add(checkBoxSwitches[i]);
+			}
+			timerBoard = new Timer { Interval = 100 };
+			timerBoard.Tick += (s, e) => boardUpdate();
 			pictureBoxScreen = new PictureBox { Dock = DockStyle.Fill, BackColor = Color.Black, SizeMode = PictureBoxSizeMode.Zoom };
 			textBoxLog = new TextBox { Dock = DockStyle.Bottom, Height = 160, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
 			Controls.Add(pictureBoxScreen);
+			Controls.Add(board);
 			Controls.Add(textBoxLog);
 			Controls.Add(toolStrip);
 			ClientSize = new Size(800, 600);
@@ -69,19 +109,94 @@ namespace ucore_emulator {
 		}
 
 		private void toolStripButtonLoad_Click(object sender, EventArgs e) {
-			using (var dialog = new OpenFileDialog { Filter = "RAW program (*.raw)|*.raw|all files|*.*" }) {
+			openFile("RAW program (*.raw)|*.raw|all files|*.*", file => loadProgram(file));
+		}
+
+		/// <summary>
+		/// Rebuilds the hcores when the count really changes; that stops the emulator.
+		/// </summary>
+		private void comboBoxHCores_SelectedIndexChanged(object sender, EventArgs e) {
+			uint count = (uint)(int)comboBoxHCores.SelectedItem;
+			if (count != m_emulator.hcoreCount) {
+				m_emulator.hcoreCount = count;
+			}
+		}
+
+		private void openFile(string filter, Action<string> open) {
+			using (var dialog = new OpenFileDialog { Filter = filter }) {
 				if (dialog.ShowDialog(this) == DialogResult.OK) {
-					loadProgram(dialog.FileName);
+					open(dialog.FileName);
 				}
 			}
 		}
 
 		/// <summary>
-		/// Loads a RAW program into ucore main memory; the assembler writes it big-endian.
+		/// Loads a RAW program into ucore main memory; the assembler writes it big-endian. The
+		/// assembler's debug data of the same name beside it, if there is one, gives the debug
+		/// window's listing its text.
 		/// </summary>
 		public bool loadProgram(string fileName) {
 			int length;
+			string debugFile = Path.ChangeExtension(fileName, ".debug");
+			m_emulator.listing = new Dictionary<uint, string>();
+			if (File.Exists(debugFile)) {
+				using (var stream = File.OpenRead(debugFile)) {
+					var data = (DebugData)new BinaryFormatter().Deserialize(stream);
+					foreach (IOpcode<ushort> opcode in data.opcodes) {
+						m_emulator.listing[opcode.pc] = opcode.trace(true);
+					}
+				}
+			}
 			return new LoadRAW().load(this, fileName, m_emulator.ucore.bus.ucore1MainMemory, out length, true);
+		}
+
+		/// <summary>
+		/// Loads a RAW image into the flash on the external bus, lifting its write protection for
+		/// the load only.
+		/// </summary>
+		public bool loadFlash(string fileName) {
+			int length;
+			var flash = m_emulator.getExtBus().flash;
+			flash.writeProtection = false;
+			try {
+				return new LoadRAW().load(this, fileName, m_emulator.getExtBus(), out length, 0xE0000000);
+			} finally {
+				flash.writeProtection = true;
+			}
+		}
+
+		public void loadSDCard(string fileName) {
+			m_emulator.getExtBus().sdCard.sdCard_emulation.setFile(fileName);
+			print("SD card image " + fileName + "\n");
+		}
+
+		/// <summary>
+		/// Shows the board's LEDs (1 = lit), hex digit segments and keyboard LEDs.
+		/// </summary>
+		private void boardUpdate() {
+			var board = m_emulator.boardCtrl;
+			var leds = new StringBuilder("red   ");
+			for (uint i = board.rledCount; i-- > 0;) {
+				leds.Append(board.get_rled(i) ? '1' : '0');
+			}
+			leds.Append("\ngreen ");
+			for (uint i = board.gledCount; i-- > 0;) {
+				leds.Append(board.get_gled(i) ? '1' : '0');
+			}
+			labelLeds.Text = leds.ToString();
+			var hex = new StringBuilder("hex  ");
+			for (uint i = board.hexCount; i-- > 0;) {
+				uint segments = 0;
+				for (int d = 0; d < 8; d++) {
+					segments |= (board.get_hex(i, (uint)d) ? 1u : 0u) << d;
+				}
+				hex.AppendFormat(" {0:X2}", segments);
+			}
+			labelHex.Text = hex.ToString();
+			labelKeyboard.Text = string.Format("keyboard NUM {0} CAPS {1} SCRL {2}",
+				board.getKeyBoardStatus(BoardCtrl.keyBoardStatus.KS_NUM) ? 1 : 0,
+				board.getKeyBoardStatus(BoardCtrl.keyBoardStatus.KS_CAPS) ? 1 : 0,
+				board.getKeyBoardStatus(BoardCtrl.keyBoardStatus.KS_SCROLL) ? 1 : 0);
 		}
 
 		/// <summary>

@@ -76,6 +76,21 @@ namespace ucore_emulator {
 			e.Value = e.ColumnIndex == 0 ? string.Format("{0:X8}", adr) : string.Format("{0:X4}", memoryViewRead(adr + (uint)e.ColumnIndex - 1));
 		}
 
+		/// <summary>
+		/// One row per ucore main memory word: address, word, how often it was executed (while
+		/// the opcode analysis is on) and the assembler's text from the program's debug data.
+		/// </summary>
+		private void dataGridViewUcoreAsm_CellValueNeeded(object sender, DataGridViewCellValueEventArgs e) {
+			uint adr = (uint)e.RowIndex;
+			string text;
+			switch (e.ColumnIndex) {
+				case 0: e.Value = string.Format("{0:X4}", adr); break;
+				case 1: e.Value = string.Format("{0:X4}", m_emulator.ucore.bus.ucore1MainMemory.read(adr)); break;
+				case 2: e.Value = m_emulator.ucore.analystic.getLineUsage(adr); break;
+				default: e.Value = m_emulator.listing.TryGetValue(adr, out text) ? text : ""; break;
+			}
+		}
+
 		private static FlowLayoutPanel page(TabControl tabs, string title) {
 			var tab = new TabPage(title);
 			var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
@@ -220,11 +235,14 @@ namespace ucore_emulator {
 			textBoxVideoSetup.Width = sd_send_cmd_textBox.Width = sd_receive_cmd_textBox.Width = 600;
 
 			var pageListing = page(tabs, "listing");
-			dataGridViewUcoreAsm = field(pageListing, "dataGridViewUcoreAsm", new DataGridView { ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, Size = new Size(760, 480) });
+			dataGridViewUcoreAsm = field(pageListing, "dataGridViewUcoreAsm", new DataGridView { VirtualMode = true, ReadOnly = true, AllowUserToAddRows = false, RowHeadersVisible = false, Size = new Size(760, 480) });
 			dataGridViewUcoreAsm.Columns.Add("address", "address");
 			dataGridViewUcoreAsm.Columns.Add("word", "word");
 			dataGridViewUcoreAsm.Columns.Add("count", "count");
 			dataGridViewUcoreAsm.Columns.Add("source", "source");
+			dataGridViewUcoreAsm.Columns[3].Width = 400;
+			dataGridViewUcoreAsm.RowCount = m_emulator.ucore.bus.ucore1MainMemory.size;
+			dataGridViewUcoreAsm.CellValueNeeded += dataGridViewUcoreAsm_CellValueNeeded;
 			dataGridViewUcoreAsm.DoubleClick += dataGridViewUcoreAsm_DoubleClick;
 
 			var pageStatistic = page(tabs, "statistics");

@@ -58,13 +58,16 @@ namespace xcore_tests
             Click("reset");
         }
 
-        /// <summary>Stops a running emulator and waits until the ucore no longer clocks.</summary>
+        /// <summary>
+        /// Stops a running emulator and waits until the ucore no longer clocks; stop is tried
+        /// again while a thread is caught in a state other than running.
+        /// </summary>
         void Stop()
         {
-            Click("stop");
             ulong cycles;
             do
             {
+                Click("stop");
                 cycles = form.emulator.ucore.m_cycleCount;
                 Thread.Sleep(100);
             } while (cycles != form.emulator.ucore.m_cycleCount);
@@ -91,9 +94,17 @@ namespace xcore_tests
         void Load(string source)
         {
             string dir = UcoreAssemblerConsoleTests.Dir();
-            UcoreAssemblerConsoleTests.Assemble(dir, source, "-sraw -stlength 64");
+            UcoreAssemblerConsoleTests.Assemble(dir, source, "-sraw -sdebug -stlength 64");
             Assert.True(Ui(() => form.loadProgram(Path.Combine(dir, "out.raw"))));
             Click("reset");
+        }
+
+        ucore_form DebugWindow()
+        {
+            Click("debug");
+            var debug = Ui(() => Application.OpenForms.OfType<ucore_form>().First());
+            debug.update();
+            return debug;
         }
 
         const string Loop = "loop\tbr loop\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n";
@@ -159,8 +170,12 @@ namespace xcore_tests
                  "\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r2\n\taddi r1, 1\n\tnop\n\tst r1, r3\n" +
                  "\tsubi r1, 3\n\tmovei r4, $ff\n\tnop\n\tst r1, r4\n\taddi r1, 2\n\tnop\n\tst r1, r3\n\taddi r1, 1\n\tnop\n\tst r1, r3\n" + Loop);
             var words = assembler.assembleAndGetData();
+            // hcore 1 is released too and runs from its reset pc $D0100000: the same code there
             for (int i = 0; i < words.Count; i++)
+            {
                 form.emulator.getExtBus().write(0xDF100000 + 2 * (uint)i, words[i]);
+                form.emulator.getExtBus().write(0xD0100000 + 2 * (uint)i, words[i]);
+            }
 
             Click("run");
             Assert.True(Wait(() => form.emulator.getHCore(0).getRegValue(2) == 88));
@@ -185,9 +200,7 @@ namespace xcore_tests
             Click("run");
             Assert.True(Wait(() => Mem(0x40) == 0x34));
             Stop();
-            Click("debug");
-            var debug = Ui(() => Application.OpenForms.OfType<ucore_form>().First());
-            debug.update();
+            var debug = DebugWindow();
             Func<string, string> text = name => Ui(() => debug.Controls.Find(name, true).First().Text);
             Assert.Equal("0034", text("maskedTextBoxR1"));
             Assert.Equal("0040", text("maskedTextBoxR2"));
@@ -200,6 +213,93 @@ namespace xcore_tests
             Assert.Equal("0034", Ui(() => memory.Rows[4].Cells[1].FormattedValue));
             Ui(() => ((NumericUpDown)debug.Controls.Find("numericUpDownMV64kOffset", true).First()).Value = 1);
             Assert.Equal(0, Ui(() => memory.RowCount));
+        }
+    
+        [Fact]
+        public void ListingShowsDebugTextCountAndFollowsThePc()
+        {
+            var debug = DebugWindow();
+            Ui(() => ((CheckBox)debug.Controls.Find("checkBoxEnableUcoreOpcodeAnalyse", true).First()).Checked = true);
+            Load("start\tmovei r1, $34\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.regs[1] == 0x34));
+            Stop();
+            Ui(() => ((CheckBox)debug.Controls.Find("checkBoxEnableUcoreOpcodeAnalyse", true).First()).Checked = false);
+            debug.update();
+            var listing = Ui(() => (DataGridView)debug.Controls.Find("dataGridViewUcoreAsm", true).First());
+            Assert.Equal(16384, Ui(() => listing.RowCount));
+            Assert.Equal(new object[] { "0000", "0134", "0000 0134 [start     ] movei     r1,$34 " }, Ui(() => new[] { 0, 1, 3 }.Select(c => listing.Rows[0].Cells[c].Value).ToArray()));
+            Assert.True(Ui(() => (uint)listing.Rows[1].Cells[2].Value) > 1000);
+            Assert.Equal("0001 CFFC [loop      ] br        $FFC ", Ui(() => listing.Rows[1].Cells[3].Value));
+            Assert.Equal((int)form.emulator.ucore.stage_execute.dataOut.debug_pc, Ui(() => listing.CurrentCell.RowIndex));
+        }
+
+        [Fact]
+        public void FlashImageLoadsThroughTheExternalBus()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllBytes(file, new byte[] { 0x12, 0x34, 0x56, 0x78 });
+            Assert.True(Ui(() => form.loadFlash(file)));
+            ushort first, second;
+            form.emulator.getExtBus().read(0xE0000000, out first);
+            form.emulator.getExtBus().read(0xE0000001, out second);
+            Assert.Equal(new[] { 0x1234, 0x5678 }, new int[] { first, second });
+            Assert.True(form.emulator.getExtBus().flash.writeProtection);
+        }
+
+        [Fact]
+        public void GuestReadsTheSdCardImage()
+        {
+            string image = Path.GetTempFileName();
+            File.WriteAllBytes(image, Enumerable.Range(0, 1024).Select(i => (byte)(i * 7)).ToArray());
+            form.Invoke((MethodInvoker)(() => form.loadSDCard(image)));
+            // burst to SRAM $F0001000 (controller $A0000010..13), then CMD17 for block 1 ($A0000000..03)
+            Load("start\tmovei r1, 0\n\tmovei r2, $10\n\tmovei r3, 0\n\tmoveih r1, $a0\n\tmovei r4, 2\n\tmovei r5, 0\n\tmovei r6, 0\n" +
+                 "\tmoveih r5, $10\n\tmoveih r6, $f0\n\tmovei r7, 1\n\tesadr r1, r2\n\test r4, 0\n\test r5, 2\n\test r6, 3\n" +
+                 "\tesadr r1, r3\n\tmovei r4, $11\n\tnop\n\tmoveih r4, $01\n\test r3, 2\n\test r7, 3\n\test r4, 0\n" + Loop);
+            Click("run");
+            Func<uint, int> sram = adr => { ushort v; form.emulator.getExtBus().read(adr, out v); return v; };
+            Assert.True(Wait(() => sram(0xF0001000 + 255) == ((511 * 7) & 0xff | ((510 * 7) & 0xff) << 8)));
+            Assert.Equal(Enumerable.Range(0, 256).Select(i => ((512 + 2 * i) * 7 & 0xff) << 8 | ((513 + 2 * i) * 7 & 0xff)), Enumerable.Range(0, 256).Select(i => sram(0xF0001000 + (uint)i)));
+        }
+
+        [Fact]
+        public void ChangedHcoreCountRebuildsTheHcores()
+        {
+            var before = form.emulator.getHCore(0);
+            form.Invoke((MethodInvoker)(() => form.Controls.OfType<ToolStrip>().First().Items.OfType<ToolStripComboBox>().First().SelectedItem = 4));
+            Assert.Equal(4u, form.emulator.hcoreCount);
+            Assert.NotSame(before, form.emulator.getHCore(0));
+            Assert.NotNull(form.emulator.getHCore(3));
+            Assert.Equal(4, form.emulator.ucore.bus.read(0x803c));
+            form.Invoke((MethodInvoker)(() => form.Controls.OfType<ToolStrip>().First().Items.OfType<ToolStripComboBox>().First().SelectedItem = 2));
+        }
+
+        [Fact]
+        public void BoardShowsLedsAndHexAndGivesTheSwitches()
+        {
+            var sw3 = Ui(() => form.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<CheckBox>().First(c => c.Text == "SW3"));
+            Ui(() => sw3.Checked = true);
+            Load("start\tmovei r1, 0\n\tmovei r2, $05\n\tmovei r3, $3f\n\tmoveih r1, $80\n\tmoveih r2, $06\n\tmoveih r3, $06\n\tmovei r4, $40\n" +
+                 "\tst r1, r2\n\taddi r1, 2\n\tnop\n\tst r1, r3\n\tsubi r1, 2\n\tnop\n" +
+                 "wait\trqldi r1, 0\n\tnop\n\tnop\n\tld r5\n\tnop\n\tst r4, r5\n\tbr wait\n\tnop\n\tnop\n\tnop\n\tnop\n\tnop\n");
+            Click("run");
+            Assert.True(Wait(() => Mem(0x40) == 0x0008));
+            Stop();
+            Ui(() => sw3.Checked = false);
+            Func<string, string> label = start => Ui(() => form.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Label>().First(l => l.Text.StartsWith(start)).Text);
+            Assert.True(Wait(() => label("red") == "red   000000000000000011\ngreen 000000101"));
+            Assert.Equal("hex   00 00 00 00 00 00 06 3F", label("hex"));
+        }
+
+        [Fact]
+        public void GetssrReadsTheL2dRegisterThatSetssr4Selects()
+        {
+            Load("start\tmovei r1, 1\n\tmovei r2, $34\n\tnop\n\tmoveih r2, $12\n\tsetssr r1, 5\n\tnop\n\tsetssr r2, 6\n" +
+                 "\tmovei r1, 4\n\tmovei r2, $78\n\tnop\n\tmoveih r2, $56\n\tsetssr r1, 5\n\tnop\n\tsetssr r2, 6\n" +
+                 "\tmovei r1, 1\n\tnop\n\tsetssr r1, 4\n\tnop\n\tgetssr r3, 6\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.regs[3] == 0x1234));
         }
     }
 }

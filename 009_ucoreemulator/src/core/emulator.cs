@@ -205,6 +205,11 @@ namespace ucore_emulator.core
             this.m_ucore_form.update();
         }
 
+        /// <summary>
+        /// The assembler's text for each ucore main memory address of the loaded program.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<uint, string> listing { get; set; } = new System.Collections.Generic.Dictionary<uint, string>();
+
         internal void showUcoreForm()
         {
             this.m_ucore_form.Show();

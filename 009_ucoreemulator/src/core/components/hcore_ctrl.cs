@@ -38,6 +38,8 @@ namespace ucore_emulator.core.components
         }
 
         // push a new control value
+        // the ucore thread pushes while the hcore threads read
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void push(ctrl_struct ctrl)
         {
             // Selector 0xFF is the shared reset line, where bit 0 of data holds every core in
@@ -60,6 +62,8 @@ namespace ucore_emulator.core.components
         }
 
         // has data
+        // the ucore thread pushes while the hcore threads read
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool hasData(uint hcoreNum)
         {
             if (!m_hcore_ctrl_fifo.ContainsKey(hcoreNum))
@@ -76,6 +80,8 @@ namespace ucore_emulator.core.components
         }
 
         // get data
+        // the ucore thread pushes while the hcore threads read
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public ctrl_struct getData(uint hcoreNum)
         {
             if (hasData(hcoreNum))
@@ -94,6 +100,8 @@ namespace ucore_emulator.core.components
             return m_hcores_reset;
         }
 
+        // the ucore thread pushes while the hcore threads read
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void reset()
         {
             // Reset puts the cores back into reset and drops all queued messages.

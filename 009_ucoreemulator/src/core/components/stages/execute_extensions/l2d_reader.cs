@@ -89,13 +89,13 @@ namespace ucore_emulator.core.components.stages.execute_extensions
         public l2d_s0_out_s1_in dataOut { get { return m_out; } }
 
         /// <summary>
-        /// Only the u and v halves can be read back; every other read selector returns 0. The read
-        /// is taken before the write, so reading and writing the same selector returns the old
-        /// value.
+        /// rsel selects the read-back: only the u and v halves can be read back; every other read
+        /// selector returns 0. The read is taken before the write, so reading and writing the same
+        /// selector returns the old value.
         /// </summary>
         public void setup(bool inwe, int wsel, ushort indata,int rsel,out ushort outdata)
         {
-            switch (wsel)
+            switch (rsel)
             {
                 case eld_u_l: outdata = (ushort)iu; break;
                 case eld_u_h: outdata = (ushort)(iu >> 16);  break;
