@@ -59,18 +59,19 @@ namespace xcore_tests
         }
 
         /// <summary>
-        /// Stops a running emulator and waits until the ucore no longer clocks; stop is tried
-        /// again while a thread is caught in a state other than running.
+        /// Stops a running emulator and waits until neither the ucore nor the hcores clock; stop
+        /// is tried again while a thread is caught in a state other than running.
         /// </summary>
         void Stop()
         {
-            ulong cycles;
+            Func<ulong> cycles = () => form.emulator.ucore.m_cycleCount + form.emulator.clkCountHCores;
+            ulong before;
             do
             {
                 Click("stop");
-                cycles = form.emulator.ucore.m_cycleCount;
-                Thread.Sleep(100);
-            } while (cycles != form.emulator.ucore.m_cycleCount);
+                before = cycles();
+                Thread.Sleep(200);
+            } while (before != cycles());
         }
 
         T Ui<T>(Func<T> f) { return (T)form.Invoke(f); }
