@@ -69,7 +69,7 @@ namespace ucore_emulator {
 				comboBoxHCores.Items.Add(i);
 			}
 			toolStrip.Items.Add(comboBoxHCores);
-			var board = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 220, FlowDirection = FlowDirection.TopDown };
+			var board = new FlowLayoutPanel { Dock = DockStyle.Right, Width = 300, FlowDirection = FlowDirection.TopDown };
 			labelLeds = new Label { AutoSize = true, Font = new Font(FontFamily.GenericMonospace, 8) };
 			labelHex = new Label { AutoSize = true, Font = labelLeds.Font };
 			labelKeyboard = new Label { AutoSize = true };
@@ -88,7 +88,7 @@ namespace ucore_emulator {
 			Controls.Add(board);
 			Controls.Add(textBoxLog);
 			Controls.Add(toolStrip);
-			ClientSize = new Size(800, 600);
+			ClientSize = new Size(1000, 640);
 			Text = "ucore emulator";
 			KeyPreview = true;
 			KeyDown += (s, e) => m_scanCodeTranslator.addKeys(m_scanCodeTranslator.translate(e.KeyCode, true));
