@@ -302,5 +302,20 @@ namespace xcore_tests
             Click("run");
             Assert.True(Wait(() => form.emulator.ucore.regs[3] == 0x1234));
         }
+    
+        [Fact]
+        public void DacFifoEntryGivesLeftAndRightChannels()
+        {
+            var audio = form.emulator.ucore.bus.ctrlMemory.audio;
+            // left $1234 (0x8034/35), right $5678 (0x8036/37), command 1 enables (0x8038)
+            form.emulator.ucore.bus.write(0x8034, 0x0012);
+            form.emulator.ucore.bus.write(0x8035, 0x0034);
+            form.emulator.ucore.bus.write(0x8036, 0x0056);
+            form.emulator.ucore.bus.write(0x8037, 0x0078);
+            form.emulator.ucore.bus.write(0x8038, 0x0101);
+            for (int i = 0; i < 1200 && audio.fifoUseCount > 0; i++)
+                audio.step();
+            Assert.Equal(new[] { 0x1234, 0x5678 }, new[] { audio.audioOut[0, 0], audio.audioOut[1, 0] });
+        }
     }
 }

@@ -62,7 +62,6 @@ namespace ucore_emulator.core.components
         }
 
         // has data
-        // the ucore thread pushes while the hcore threads read
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public bool hasData(uint hcoreNum)
         {
@@ -80,7 +79,6 @@ namespace ucore_emulator.core.components
         }
 
         // get data
-        // the ucore thread pushes while the hcore threads read
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public ctrl_struct getData(uint hcoreNum)
         {
@@ -100,7 +98,6 @@ namespace ucore_emulator.core.components
             return m_hcores_reset;
         }
 
-        // the ucore thread pushes while the hcore threads read
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         public void reset()
         {
