@@ -48,8 +48,8 @@ namespace gfx_convert_con {
                 print("                            C\n");
                 print("               -c          code (will set to every pixel see C in format)\n");
                 print("               -ao         assembler opcode\n");
-                print("               -bw          datatype width in bits (only for ASM/C/MIF, default is 32)");
-                print("               -fl          force output length (only for ASM/C/MIF,0 is full length, default is 0)");
+                print("               -bw          datatype width in bits (only for ASM/C/MIF, default is 32)\n");
+                print("               -fl          force output length (only for ASM/C/MIF,0 is full length, default is 0)\n");
                 print("\n");
                 return;
             }

@@ -377,8 +377,9 @@ namespace gfx_convert_library
                 for (uint xCnt = x; xCnt < x + w; xCnt++)
                 {
                     uint colorIndex = getPixelIndex(rawData, xCnt, yCnt, bitmapWidth, bitMapHeight,pixelFormat);
-                    // c is the color count, and an index equal to c still passes.
-                    if (colorIndex > c || colorIndex < 0)
+                    // c is the color count, so the highest index is c - 1; uint.MaxValue (direct
+                    // color) lets every value pass.
+                    if ((colorIndex >= c && c != uint.MaxValue) || colorIndex < 0)
                         throw new Exception("Error: color index (" + colorIndex + " out of range (" + c + ")\n");
                     m_gfx.Add(colorIndex);
                 }

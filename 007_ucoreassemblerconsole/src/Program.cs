@@ -41,7 +41,7 @@ namespace ucore_assembler_console
                 print("               -smif       store as MIF\n");
                 print("               -sraw       store as raw\n");
                 print("               -sdebug     store as debug (emulator)\n");
-                print("               -stlength   set fixed store address count (default 2048)\n");
+                print("               -stlength   set fixed store address count (default 16384)\n");
                 print("               -stnotfixed set no fixed storesize\n");
                 return;
             }
@@ -122,7 +122,7 @@ namespace ucore_assembler_console
             }
 
 
-            if (setFixedStoreSize && dest == "")
+            if (storeTypes.Count > 0 && dest == "")
             {
                 print("error: no destination file selected but mif or raw output enabled\n");
                 return;

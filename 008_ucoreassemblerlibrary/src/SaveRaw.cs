@@ -61,9 +61,8 @@ namespace ucore_assembler_library
                         IOpcode<UInt16> opcode = outputDictonary[i];
                         if (opcode.isBinary)
                         {
-                            // The block is capped at the whole image length, not at the words left
-                            // from i.
-                            uint length_binary = (opcode.lengthBinary > length) ? length : opcode.lengthBinary;
+                            // The block is capped at the words left from i.
+                            uint length_binary = (opcode.lengthBinary > length - i) ? length - i : opcode.lengthBinary;
                             dprint(String.Format("SaveRaw: store binary from {0} length {1} words\n", i, length_binary));
                             for (int j = 0; j < length_binary; j++)
                             {

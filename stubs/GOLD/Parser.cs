@@ -13,6 +13,8 @@ namespace GOLD
         // characters read but not yet tokenized; the tokenizer reads one past each token
         StringBuilder m_buffer = new StringBuilder();
         bool m_eof;
+        // a token that ends a line waits for its character past until the parser takes it
+        bool m_lineEnd;
         Stack<Token> m_stack = new Stack<Token>();
         Token m_input;
         Token m_head;
@@ -41,6 +43,7 @@ namespace GOLD
             m_reader = reader;
             m_buffer.Clear();
             m_eof = false;
+            m_lineEnd = false;
             m_stack.Clear();
             m_stack.Push(new Token { state = 0 });
             m_input = null;
@@ -62,6 +65,15 @@ namespace GOLD
                     return message;
                 }
 
+                // read past a line end only once the token is known to fit, so that an error on
+                // it is reported while the reader still stands on its line
+                if (m_lineEnd)
+                {
+                    if (!fits(m_input))
+                        return ParseMessage.SyntaxError;
+                    m_lineEnd = false;
+                    readMore();
+                }
                 int action;
                 if (!m_grammar.actions[m_stack.Peek().state].TryGetValue(m_input.symbol.index, out action))
                     return ParseMessage.SyntaxError;
@@ -89,6 +101,26 @@ namespace GOLD
                 head.Data = new Reduction { tokens = tokens, Parent = production };
                 m_head = head;
                 return ParseMessage.Reduction;
+            }
+        }
+
+        /// <summary>
+        /// Whether the token is shifted after the reductions it causes; LALR(1) tables may
+        /// reduce before they find an error.
+        /// </summary>
+        bool fits(Token input)
+        {
+            var states = m_stack.Select(t => t.state).Reverse().ToList();
+            while (true)
+            {
+                int action;
+                if (!m_grammar.actions[states.Last()].TryGetValue(input.symbol.index, out action))
+                    return false;
+                if (action > 0 || action == Grammar.Accept)
+                    return true;
+                Production production = m_grammar.productions[-action - 1];
+                states.RemoveRange(states.Count - production.body.Length, production.body.Length);
+                states.Add(m_grammar.gotos[states.Last()][production.head.index]);
             }
         }
 
@@ -141,6 +173,12 @@ namespace GOLD
                     best = match(out length);
                     if (best != null ? length < m_buffer.Length : m_buffer.ToString().Contains('\n'))
                         break;
+                    // no token goes on past a line end
+                    if (best != null && m_buffer[length - 1] == '\n')
+                    {
+                        m_lineEnd = true;
+                        break;
+                    }
                     if (!readMore())
                         break;
                 }
@@ -164,8 +202,8 @@ namespace GOLD
                 int i = 0;
                 while (true)
                 {
-                    // the end symbols are at most two characters long
-                    while (m_buffer.Length < i + 2 && readMore())
+                    // the end symbols are at most two characters long and none goes on past a line end
+                    while (m_buffer.Length < i + 2 && !(i < m_buffer.Length && m_buffer[i] == '\n') && readMore())
                         ;
                     if (i >= m_buffer.Length)
                     {

@@ -156,6 +156,14 @@ namespace xcore_tests
         }
 
         [Fact]
+        public void UsageLinesAndIndexRangeCheck()
+        {
+            Assert.Contains("default is 32)\n               -fl", Convert(""));
+            string dir = Dir();
+            Assert.Contains("color index (16 out of range (16)", Convert("-s " + IndexedImage(dir, 8, 17) + " -o " + Path.Combine(dir, "out") + " -f Linear_4"));
+        }
+
+        [Fact]
         public void IndexedFormatFromDirectColourImageIsNotCompatible()
         {
             string dir = Dir();

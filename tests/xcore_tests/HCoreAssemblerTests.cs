@@ -90,6 +90,8 @@ namespace xcore_tests
         {
             var error = Assert.Throws<System.Exception>(() => assemble(" nop\n add r1 r2\n nop\n", new Log()));
             Assert.Equal("SyntaxError at Line 2 Filename '", error.Message.Substring(0, 32));
+            Assert.StartsWith("SyntaxError at Line 2 Filename '", Assert.Throws<System.Exception>(() => assemble(" nop\n add r1, r2\n nop\n", new Log())).Message);
+            Assert.StartsWith("SyntaxError at Line 2 Filename '", Assert.Throws<System.Exception>(() => assemble(" nop\n add r1, r2 ; note\n", new Log())).Message);
             Assert.StartsWith("LexicalError at Line 1", Assert.Throws<System.Exception>(() => assemble(" add r1, r2, #3\n", new Log())).Message);
         }
     }

@@ -98,6 +98,22 @@ namespace xcore_tests
             Assert.Equal("FFFF0980417F12345678FFFF", BitConverter.ToString(File.ReadAllBytes(Path.Combine(dir, "out.raw"))).Replace("-", ""));
         }
 
+        [Fact]
+        public void LabelsOnDataMacroArgumentsAndRawLength()
+        {
+            string dir = Dir();
+            File.WriteAllBytes(Path.Combine(dir, "four.bin"), new byte[] { 0x12, 0x34, 0x56, 0x78, 0x9A, 0xBC, 0xDE, 0xF0 });
+            string source = "\t.incdir \".\"\n\t.macro ldb (rega, val)\n\tmovei rega,val\n\t.endmacro\n" +
+                "\tmovei r1, buf\n\tmovei r2, blob\n\t.execm ldb (r3, 5)\nbuf\t.space 2\n\t.org 8\nblob\t.incbin \"four.bin\"\n";
+            Assemble(dir, source, "-sraw -smif -stlength 10");
+            Assert.Equal("01030208030500000000FFFFFFFFFFFF12345678",
+                BitConverter.ToString(File.ReadAllBytes(Path.Combine(dir, "out.raw"))).Replace("-", ""));
+
+            File.WriteAllText(Path.Combine(dir, "prog.asm"), Program);
+            Assert.Contains("error: no destination file selected but mif or raw output enabled\n", GfxConvertConTests.Run("ucore_assembler_console.exe", "-s prog.asm -sraw", dir));
+            Assert.Contains("(default 16384)", GfxConvertConTests.Run("ucore_assembler_console.exe", ""));
+        }
+
         [Theory]
         [InlineData("", "Usage: ucore_assembler_console -s sourceFile")]
         [InlineData("-o out", "error: no source file\n")]

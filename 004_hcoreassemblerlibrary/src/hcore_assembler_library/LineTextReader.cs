@@ -41,7 +41,7 @@ namespace hcore_assembler_library
             get
             {
                 if (m_line >= lines.Count())
-                    return new Line("EOF", "EOF", (uint)(m_line - 1));
+                    return new Line("EOF", "EOF", (uint)m_line);
 
                 return lines[m_line];
             }
