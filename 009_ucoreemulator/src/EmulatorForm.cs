@@ -109,7 +109,7 @@ namespace ucore_emulator {
 		}
 
 		private void toolStripButtonLoad_Click(object sender, EventArgs e) {
-			openFile("RAW program (*.raw)|*.raw|all files|*.*", file => loadProgram(file));
+			openFile("RAW program (*.raw)|*.raw|all files|*.*", file => act(() => loadProgram(file)));
 		}
 
 		/// <summary>
@@ -128,6 +128,8 @@ namespace ucore_emulator {
 					open(dialog.FileName);
 				}
 			}
+			// under Mono the window gets no key presses after a dialog until it has the focus again
+			Focus();
 		}
 
 		/// <summary>

@@ -66,12 +66,13 @@ namespace xcore_tests
         {
             Func<ulong> cycles = () => form.emulator.ucore.m_cycleCount + form.emulator.clkCountHCores;
             ulong before;
+            int tries = 0;
             do
             {
                 Click("stop");
                 before = cycles();
                 Thread.Sleep(200);
-            } while (before != cycles());
+            } while (before != cycles() && ++tries < 50);
         }
 
         T Ui<T>(Func<T> f) { return (T)form.Invoke(f); }
@@ -291,6 +292,25 @@ namespace xcore_tests
             Func<string, string> label = start => Ui(() => form.Controls.OfType<FlowLayoutPanel>().First().Controls.OfType<Label>().First(l => l.Text.StartsWith(start)).Text);
             Assert.True(Wait(() => label("red") == "red   000000000000000011\ngreen 000000101"));
             Assert.Equal("hex   00 00 00 00 00 00 06 3F", label("hex"));
+        }
+
+        [Fact]
+        public void StopAfterGuestErrorAndMaskedLeds()
+        {
+            Load("start\tmovei r1, 0\n\tmovei r2, 0\n\tmoveih r1, $b0\n\tnop\n\tesadr r1, r2\n\test r2, 0\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.log.Contains("at error 'ext_bus: illegal write")));
+            Click("stop");
+            Thread.Sleep(500);
+            ulong hcores = form.emulator.clkCountHCores;
+            var frame = Ui(() => form.screen);
+            Thread.Sleep(500);
+            Assert.Equal(hcores, form.emulator.clkCountHCores);
+            Assert.Same(frame, Ui(() => form.screen));
+
+            form.emulator.ucore.bus.write(0x8000, 0x8008);
+            Assert.True(form.emulator.boardCtrl.get_gled(3));
+            Assert.DoesNotContain(Enumerable.Range(0, 18), i => form.emulator.boardCtrl.get_rled((uint)i));
         }
 
         [Fact]

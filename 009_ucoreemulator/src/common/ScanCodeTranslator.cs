@@ -29,7 +29,7 @@ namespace ucore_emulator.common
         /// </summary>
         public void reset()
         {
-            m_codes.Clear();
+            lock (m_codes) m_codes.Clear();
         }
 
         public bool hasData
@@ -43,7 +43,8 @@ namespace ucore_emulator.common
         /// </summary>
         public void addKey(byte b)
         {
-            m_codes.Enqueue(b);
+            // the window adds keys while the ucore thread reads them
+            lock (m_codes) m_codes.Enqueue(b);
         }
 
         /// <summary>
@@ -65,7 +66,7 @@ namespace ucore_emulator.common
         /// </summary>
         public byte lookScan()
         {
-            return hasData ? m_codes.First<byte>() : (byte)0xee;
+            lock (m_codes) return hasData ? m_codes.First<byte>() : (byte)0xee;
         }
 
         /// <summary>
@@ -74,7 +75,7 @@ namespace ucore_emulator.common
         /// </summary>
         public byte popScan()
         {
-            return m_codes.Dequeue();
+            lock (m_codes) return m_codes.Dequeue();
         }
 
         /// <summary>

@@ -281,12 +281,14 @@ namespace ucore_emulator.core
         #endregion start
         #region stop
         /// <summary>
-        /// Only threads in the Running state are flagged. A thread that is not running makes
-        /// threadAction throw "core is not running", and that cancels the remaining stops.
+        /// The shared flag is raised first, so every running thread stops even when threadAction
+        /// throws "core is not running" for a thread that has already ended; each main function
+        /// clears the flag when it starts.
         /// </summary>
         public void stop()
         {
             print("emulator stop\n");
+            this.m_stop = true;
             this.threadAction(
                 ref this.m_ucoreThread,
                 internalThreadModes.I_STOP,

@@ -58,18 +58,18 @@ namespace ucore_emulator.core.components.memory.ctrl
             else m_sw &= ~(uint)(1 << (int)sw);
         }
         /// <summary>
-        /// Reset bits are cleared before set bits are applied, so a bit named in both masks ends up
-        /// lit. For example, set=1, reset=uint.MaxValue leaves only LED 0 on.
+        /// Only the bits of the reset mask change: they are cleared, then lit where set has them.
+        /// For example, set=1, reset=uint.MaxValue leaves only LED 0 on.
         /// </summary>
         public void set_rled(uint set, uint reset)
         {
             m_rled &= ~reset;
-            m_rled |= set;
+            m_rled |= set & reset;
         }
         public void set_gled(uint set, uint reset)
         {
             m_gled &= ~reset;
-            m_gled |= set;
+            m_gled |= set & reset;
         }
         /// <summary>
         /// Out-of-range display indices are ignored silently instead of throwing.
