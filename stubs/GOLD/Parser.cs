@@ -13,7 +13,7 @@ namespace GOLD
         // characters read but not yet tokenized; the tokenizer reads one past each token
         StringBuilder m_buffer = new StringBuilder();
         bool m_eof;
-        // a token that ends a line waits for its character past until the parser takes it
+        // set when a token ends a line: the character after it is read once the parser takes it
         bool m_lineEnd;
         Stack<Token> m_stack = new Stack<Token>();
         Token m_input;
