@@ -56,9 +56,9 @@ namespace gfx_convert_library
                 for (int a = 0; a < m_gfx.Count; a += 2)
                 {
                     // Two 4-bit indices share one byte, the even-indexed pixel in the high nibble.
-                    // Example: indices 3 and 10 give 0x3A. An odd pixel count makes m_gfx[a + 1]
-                    // read past the end and throw.
-                    byte outByte = (byte)((m_gfx[a+0] & 0xf) << 4| (m_gfx[a + 1] & 0xf));
+                    // Example: indices 3 and 10 give 0x3A. With an odd pixel count the last low
+                    // nibble is 0.
+                    byte outByte = (byte)((m_gfx[a+0] & 0xf) << 4| (a + 1 < m_gfx.Count ? m_gfx[a + 1] & 0xf : 0));
                     bw.Write(outByte);
                 }
 
@@ -199,9 +199,9 @@ namespace gfx_convert_library
             // 4 Bit per index => 4bpp => two indices per byte
             if (pixelFormat == PixelFormat.Format4bppIndexed)
             {
-                // The offset assumes rows of exactly w/2 bytes with no stride padding, and the
-                // odd-x pixel shares a byte with its left neighbor. Example: w=16, x=5, y=2 gives
-                // byte 18, low nibble.
+                // w is the row length in pixels including the stride padding, so a row is w/2
+                // bytes, and the odd-x pixel shares a byte with its left neighbor. Example: w=16,
+                // x=5, y=2 gives byte 18, low nibble.
                 uint pos = x / 2 + y * w / 2;
                 if (pos >= (w * h / 2)) throw new Exception("getPixelIndex is out of bounds\n");
                 returnValue = byteData[pos];
@@ -212,7 +212,7 @@ namespace gfx_convert_library
             }
             else if (pixelFormat == PixelFormat.Format8bppIndexed)
             {
-                // The offset assumes each row is exactly w bytes wide with no stride padding.
+                // w is the row length including the stride padding, one byte per pixel.
                 uint pos = x  + y * w;
                 if (pos >= (w * h)) throw new Exception("getPixelIndex is out of bounds\n");
                 returnValue = byteData[pos];
@@ -343,14 +343,18 @@ namespace gfx_convert_library
                     for (uint xTile = x; xTile < x + w; xTile += tileWidth)
                     {
                         print(String.Format("Convert at ({0};{1})-({2};{3})\n", xTile, yTile, tileWidth, tileHeight));
-                        converTile(pixelData, xTile, yTile, tileWidth, tileHeight, colorBitWidth, (uint)m_image.Width, (uint)m_image.Height, iFormat);
+                        // Rows are Stride bytes apart, which GDI+ pads to whole 4-byte units, so
+                        // the row length passed on is the stride counted in pixels.
+                        converTile(pixelData, xTile, yTile, tileWidth, tileHeight, colorBitWidth, (uint)(bitData.Stride * 8 / Image.GetPixelFormatSize(iFormat)), (uint)m_image.Height, iFormat);
                     }
                 }
             }
             catch (Exception e)
             {
-                //stop everything and show the error
+                //stop everything and show the error; store must not write the partial data
                 m_printInterface.print("Error: " + e.Message);
+                m_image.UnlockBits(bitData);
+                throw;
             }
             //die Farbpalette extrahieren
             m_pal = m_image.Palette.Entries.ToList();

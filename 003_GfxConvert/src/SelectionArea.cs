@@ -41,10 +41,10 @@ namespace GfxConvert
             iw = scale * w;
             ih = scale * h;
         }
-        public int x { get { return m_x; } set { if (m_iChanged != null) { m_iChanged.changed(); } m_x = value; } }
-        public int y { get { return m_y; } set { if (m_iChanged != null) { m_iChanged.changed(); } m_y = value; } }
-        public int w { get { return m_w; } set { if (m_iChanged != null) { m_iChanged.changed(); } m_w = value; } }
-        public int h { get { return m_h; } set { if (m_iChanged != null) { m_iChanged.changed(); } m_h = value; } }
+        public int x { get { return m_x; } set { m_x = value; if (m_iChanged != null) { m_iChanged.changed(); } } }
+        public int y { get { return m_y; } set { m_y = value; if (m_iChanged != null) { m_iChanged.changed(); } } }
+        public int w { get { return m_w; } set { m_w = value; if (m_iChanged != null) { m_iChanged.changed(); } } }
+        public int h { get { return m_h; } set { m_h = value; if (m_iChanged != null) { m_iChanged.changed(); } } }
         private int m_x;
         private int m_y;
         private int m_w;

@@ -97,17 +97,23 @@ namespace raw_device_io
                 if (!dHandle.IsInvalid)
                 {
                     // The stream buffer is sized to the whole request, so a single read reaches
-                    // the device.
-                    FileStream fStream = new FileStream(dHandle,
-                        FileAccess.Read, readLength, false);
+                    // the device. The using block closes the stream, and with it the device, when
+                    // a seek or read throws.
+                    using (FileStream fStream = new FileStream(dHandle,
+                        FileAccess.Read, readLength, false))
+                    {
+                        UTF8Encoding encoding = new UTF8Encoding(true);
 
-                    UTF8Encoding encoding = new UTF8Encoding(true);
+                        fStream.Seek(readStart, SeekOrigin.Begin);
 
-                    fStream.Seek(readStart, SeekOrigin.Begin);
+                        // A device that returns fewer bytes than asked for is an error, not zeros.
+                        if (fStream.Read(byteBuf, 0, byteBuf.Length) < byteBuf.Length)
+                        {
+                            throw new EndOfStreamException("the device returned fewer bytes than requested");
+                        }
 
-                    fStream.Read(byteBuf, 0, byteBuf.Length);
-
-                    fStream.Close();
+                        fStream.Close();
+                    }
                 }
                 else
                 {
@@ -175,14 +181,16 @@ namespace raw_device_io
 
                 if (!dHandle.IsInvalid)
                 {
-                    FileStream fStream = new FileStream(dHandle,
-                        FileAccess.Write, writeLength, false);
-                    UTF8Encoding encoding = new UTF8Encoding(true);
-                    fStream.Seek(writeStart, SeekOrigin.Begin);
-                    fStream.Write(wBytes, 0, wBytes.Length);
-                    // Flush sends the buffered data to the device before the handle is closed.
-                    fStream.Flush();
-                    fStream.Close();
+                    using (FileStream fStream = new FileStream(dHandle,
+                        FileAccess.Write, writeLength, false))
+                    {
+                        UTF8Encoding encoding = new UTF8Encoding(true);
+                        fStream.Seek(writeStart, SeekOrigin.Begin);
+                        fStream.Write(wBytes, 0, writeLength);
+                        // Flush sends the buffered data to the device before the handle is closed.
+                        fStream.Flush();
+                        fStream.Close();
+                    }
                 }
                 else
                 {

@@ -71,9 +71,16 @@ namespace ucore_assembler_console
                             print("error: no level after -wlevel\n");
                             return;
                         }
-                        // Unlike -stlength, this conversion is not wrapped in try, so a
-                        // non-numeric or negative level throws out of Main.
-                        warningLevel = Convert.ToUInt32(args[n + 1]);
+                        // Like -stlength, a non-numeric or negative level is reported.
+                        try
+                        {
+                            warningLevel = Convert.ToUInt32(args[n + 1]);
+                        }
+                        catch (Exception)
+                        {
+                            print("error: -wlevel number is invalid\n");
+                            return;
+                        }
                         break;
                     case "-trace":
                         trace = true;

@@ -204,7 +204,7 @@ namespace ucore_assembler_library
                         dataMem[(uint)(pc + i)] = opcode.dataBinary[i];
                     }
                 }
-                else
+                else if (!opcode.noData())
                 {
                     dataMem[pc] = opcodeBinary;
                 }

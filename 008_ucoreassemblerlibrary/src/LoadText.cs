@@ -30,10 +30,10 @@ namespace ucore_assembler_library
                     {
                         byte[] fileContentBytes = new byte[file.Length];
                         file.Read(fileContentBytes, 0, fileContentBytes.Length);
-                        // Passing true selects UTF-8 with a byte order mark; any error opening or
-                        // reading the file makes this method return false.
+                        // GetString keeps a leading byte order mark, so it is trimmed off; any
+                        // error opening or reading the file makes this method return false.
                         UTF8Encoding encoding = new UTF8Encoding(true);
-                        fileContent = encoding.GetString(fileContentBytes);
+                        fileContent = encoding.GetString(fileContentBytes).TrimStart('\uFEFF');
                         file.Close();
                     }
 

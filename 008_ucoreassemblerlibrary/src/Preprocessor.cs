@@ -33,8 +33,8 @@ namespace ucore_assembler_library
         }
 
         /// <summary>
-        /// Argument names are replaced by plain text substitution in order, so one name that is a
-        /// substring of another or of body text is replaced there too. '@' becomes a counter that
+        /// Whole identifiers that name an argument are replaced in one pass, so a name inside
+        /// another name or inside an inserted value stays as it is. '@' becomes a counter that
         /// rises on each expansion, giving every expansion unique label text.
         /// </summary>
         public string[] resolve(string[] iargs)
@@ -49,12 +49,11 @@ namespace ucore_assembler_library
                     throw new Exception("Error at preprocessor macro resolving, argument count is not equal to definition at macro name '" + name + "'");
                 }
 
-                for (int i = 0; i < iargs.Count(); i++)
+                textr = Regex.Replace(textr, "[A-Za-z_][A-Za-z0-9_]*", m =>
                 {
-                    string a = args[i];
-                    string aR = iargs[i];
-                    textr = textr.Replace(a, aR);
-                }
+                    int i = Array.FindIndex(args, a => a.Trim() == m.Value);
+                    return i < 0 ? m.Value : iargs[i];
+                });
             }
             textr = textr.Replace("@", "" + m_loopCounter);
             m_loopCounter++;
@@ -198,13 +197,19 @@ namespace ucore_assembler_library
                                 string[] mArgs = null;
 
                                 // recordMacro consumes the body through .endmacro and returns that
-                                // index, so the loop continues after the definition.
-                                lineNumber = recordMacro(lines, ref lineNumber, mName, mArgs);
+                                // index, so the loop continues after the definition. Inside a false
+                                // block the body is consumed but the macro is not recorded.
+                                lineNumber = recordMacro(lines, ref lineNumber, mName, mArgs, markAsInvalid);
                             }
                             break;
                         case ".execm":
                             {
                                 lines[lineNumber].valid = false;
+                                // A call in a false block is not expanded.
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
                                 if (!macros.ContainsKey(cmdValue))
                                 {
                                     throw new Exception("Error: Unknown macro named '" + cmdValue + "' at " + lines[lineNumber].printable());
@@ -330,13 +335,22 @@ namespace ucore_assembler_library
                     {
                         case ".incdir":
                             {
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
                                 m_incdir = cmdValue;
                                 lines[lineNumber].valid = false;
                             }
                             break;
                         case ".incbin":
                             {
-                                string f = m_incdir + "\\" + cmdValue;
+                                // A file named in a false block is not read.
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
+                                string f = Path.Combine(m_incdir, cmdValue);
                                 using (FileStream fin = File.Open(f, FileMode.Open, FileAccess.Read, FileShare.None))
                                 {
                                     long sizeBytes = fin.Length;
@@ -370,7 +384,11 @@ namespace ucore_assembler_library
                             break;
                         case ".include":
                             {
-                                string fileInclude = m_incdir + "\\" + cmdValue;
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
+                                string fileInclude = Path.Combine(m_incdir, cmdValue);
                                 string[] linesLineNoBegin = File.ReadAllLines(fileInclude);
                                 int added = 1;
                                 foreach (string newLine in linesLineNoBegin)
@@ -388,7 +406,11 @@ namespace ucore_assembler_library
                         case ".asmhcore":
                             {
                                 lines[lineNumber].valid = false;
-                                string fileInclude = m_incdir + "\\" + cmdValue;
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
+                                string fileInclude = Path.Combine(m_incdir, cmdValue);
 
                                 HCoreAssembler p = new HCoreAssembler(this);
                                 p.sourceFile = fileInclude;
@@ -501,12 +523,17 @@ namespace ucore_assembler_library
                         case ".macro":
                             {
                                 lines[lineNumber].valid = false;
-                                lineNumber = recordMacro(lines, ref lineNumber, cmdValueName, mArgs);
+                                lineNumber = recordMacro(lines, ref lineNumber, cmdValueName, mArgs, markAsInvalid);
                             }
                             break;
                         case ".execm":
                             {
                                 lines[lineNumber].valid = false;
+                                // A call in a false block is not expanded.
+                                if (markAsInvalid)
+                                {
+                                    continue;
+                                }
                                 if (!macros.ContainsKey(cmdValueName))
                                 {
                                     throw new Exception("Error: Unknown macro named '" + cmdValueName + "' at " + lines[lineNumber].printable());
@@ -606,9 +633,10 @@ namespace ucore_assembler_library
             }
         }
         /// <returns>new lineNumber</returns>
-        private int recordMacro(List<xcore_tools.Data.Line> lines, ref int lineNumber, string macroName, string[] macroArguments)
+        private int recordMacro(List<xcore_tools.Data.Line> lines, ref int lineNumber, string macroName, string[] macroArguments, bool markAsInvalid = false)
         {
-            // Collects the raw body lines verbatim, each followed by a newline, until .endmacro.
+            // Collects the raw body lines verbatim, bare directives such as .endif included, each
+            // followed by a newline, until .endmacro.
             // Every consumed line is marked invalid so no pass assembles it directly.
             string macroContent = "";
             bool endFound = false;
@@ -628,11 +656,8 @@ namespace ucore_assembler_library
                         break;
                     }
                 }
-                else
-                {
-                    macroContent += lines[lineNumber].value;
-                    macroContent += "\n";
-                }
+                macroContent += lines[lineNumber].value;
+                macroContent += "\n";
                 lines[lineNumber].valid = false;
                 lineNumber++;
             }
@@ -642,7 +667,10 @@ namespace ucore_assembler_library
                 throw new Exception("Error: Can´t find .endmacro for macro definition '" + macroName + "'");
             }
             // Dictionary.Add throws if a macro with this name was already recorded.
-            macros.Add(macroName, new PreprocessorMacro(macroName, macroArguments, macroContent));
+            if (!markAsInvalid)
+            {
+                macros.Add(macroName, new PreprocessorMacro(macroName, macroArguments, macroContent));
+            }
             return lineNumber;
         }
 

@@ -48,10 +48,11 @@ namespace ucore_assembler_library
                 foreach(IOpcode<UInt16> opcodeEntry in opcodes)
                 {
                     // Every opcode is generated once here, before writing, and again at output
-                    // time for non-binary entries.
+                    // time for non-binary entries. A label alone or an empty binary block holds
+                    // no word.
                     opcodeEntry.generate();
                     addr = opcodeEntry.pc;
-                    outputDictonary[addr] = opcodeEntry; 
+                    if (!opcodeEntry.noData() && (!opcodeEntry.isBinary || opcodeEntry.lengthBinary > 0)) outputDictonary[addr] = opcodeEntry; 
                 }
                 for (UInt32 i = 0; i < length; i++)
                 {

@@ -121,8 +121,8 @@ namespace ucore_assembler_library
                 StringBuilder txt = new StringBuilder();
                 string header = string.Format("WIDTH=16;\nDEPTH={0};\nADDRESS_RADIX=UNS;\nDATA_RADIX=HEX;\nCONTENT BEGIN\n", length);
                 txt.Append(header);
-                // The opcode count is checked, not the highest address, so an opcode or binary
-                // block past length is left out of the output without any error.
+                // Both the opcode count and each opcode's last address are checked against
+                // length, so nothing is left out of the output.
                 if (opcodes.Count > length)
                 {
                     throw new Exception("Error: Listing is greater as mif address count");
@@ -132,6 +132,10 @@ namespace ucore_assembler_library
                 {
                     UInt16 value = o.generate();
                     UInt32 pc = o.pc;
+                    if (!o.noData() && pc + (o.isBinary ? o.lengthBinary : 1) > length)
+                    {
+                        throw new Exception("Error: Listing is greater as mif address count");
+                    }
                     if (o.isBinary)
                     {
                         for (int i = 0; i < o.lengthBinary; i++)
@@ -141,7 +145,7 @@ namespace ucore_assembler_library
                             dataList[(uint)(pc + i)] = string.Format("    {0:D8} : {1:X4};-- binary\n", (uint)(pc + i), o.dataBinary[i]);
                         }
                     }
-                    else
+                    else if (!o.noData())
                     {
                         dataList[pc] = string.Format("    {0:D8} : {1:X4};-- {2}\n", pc, value, o.trace(true));
                     }

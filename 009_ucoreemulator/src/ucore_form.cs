@@ -363,8 +363,8 @@ namespace ucore_emulator {
 				double ypos = (height / 2.0) - ((double)(da)) * uiFactor;
 				points[x] = new Point(x, (int)ypos);
 			}
-			Pen pen = new Pen(Color.Yellow);
-			g.DrawLines(pen, points);
+			using (Pen pen = new Pen(Color.Yellow))
+				g.DrawLines(pen, points);
 		}
 
 		private void numericUpDown_DacOutputSampleDepth_ValueChanged(object sender, EventArgs e) {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 
 namespace xcore_tools {
@@ -19,17 +20,16 @@ namespace xcore_tools {
 
         public string[] resolve(string[] iargs) {
             string _text = text;
-            // Parameters are replaced in declaration order by plain text substitution. A parameter
-            // name that appears inside another name or argument is replaced there too.
+            // Whole identifiers that name a parameter are replaced in one pass, so a parameter
+            // name inside another name or inside an inserted argument stays as it is.
             if (args != null) {
                 if (iargs.Count() != args.Count()) {
                     throw new Exception("Error at preprocessor macro resolving, argument count is not equal to definition at macro name '" + name + "'");
                 }
-                for (int i = 0; i < iargs.Count(); i++) {
-                    string searchFor = args[i];
-                    string replaceWith = iargs[i];
-                    _text = _text.Replace(searchFor, replaceWith);
-                }
+                _text = Regex.Replace(_text, "[A-Za-z_][A-Za-z0-9_]*", m => {
+                    int i = Array.FindIndex(args, a => a.Trim() == m.Value);
+                    return i < 0 ? m.Value : iargs[i];
+                });
             }
             // Every '@' becomes the current counter value, which gives labels that are unique per
             // expansion. The counter advances on every resolve.

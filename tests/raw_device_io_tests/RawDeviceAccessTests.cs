@@ -39,7 +39,9 @@ namespace raw_device_io_tests
             var access = new raw_device_access();
             access.writeToDevice(image, 1024, 4, new byte[] { 1, 2, 3, 4 }, false);
             access.writeToDevice(image, 1028, 4, new byte[] { 1, 2, 3, 4 }, true);
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 2, 1, 4, 3, 8, 9 }, access.readFromDevice(image, 1024, 10));
+            // only writeLength bytes of the array reach the device
+            access.writeToDevice(image, 1032, 1, new byte[] { 7, 7 }, false);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 2, 1, 4, 3, 7, 9 }, access.readFromDevice(image, 1024, 10));
         }
 
         [Fact]

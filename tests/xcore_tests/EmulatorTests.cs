@@ -324,6 +324,61 @@ namespace xcore_tests
         }
     
         [Fact]
+        public void OverflowFlagsSignedMultiplyAndOddWordAccess()
+        {
+            Load("start\tmovei r1, $ff\n\tmovei r2, 1\n\tmoveih r1, $7f\n\tnop\n\tnop\n\tadd r3, r1, r2\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.regs[3] == 0x8000));
+            Stop();
+            Assert.True(form.emulator.ucore.stage_execute.m_v);
+
+            // $8000 - 1 overflows and sets t; mulsts then multiplies -2 by 3 as signed values
+            Load("start\tmovei r7, 0\n\tmovei r1, 0\n\tmovei r2, 1\n\tmoveih r1, $80\n\tmovei r4, $fe\n\tmovei r5, 3\n\tmoveih r4, $ff\n\tnop\n\tnop\n" +
+                 "\tsub r3, r1, r2\n\tnop\n\tmulsts r4, r5\n\tnop\n\tnop\n\tgmulhi r6\n\tnop\n\tnop\n\tmovei r7, $5a\n" + Loop);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.regs[7] == 0x5a));
+            Stop();
+            Assert.Equal(new[] { 0x7fff, 0xfffa, 0xffff }, new int[] { form.emulator.ucore.regs[3], form.emulator.ucore.regs[4], form.emulator.ucore.regs[6] });
+            Assert.True(form.emulator.ucore.stage_execute.m_v);
+
+            // a 32-bit word written at an odd address reads back there, in SDRAM and in SRAM
+            foreach (uint adr in new[] { 0xD0000101u, 0xF0000101u })
+            {
+                uint value;
+                form.emulator.getExtBus().write(adr, 0x12345678u);
+                form.emulator.getExtBus().read(adr, out value);
+                Assert.Equal(0x12345678u, value);
+            }
+        }
+
+        [Fact]
+        public void UnknownVideoModeEndsTheFrameAndControlsKeepTheirOrder()
+        {
+            Func<string, int> count = text => System.Text.RegularExpressions.Regex.Matches(form.log, text).Count;
+            Func<int> videoStops = () => count("Video stop at");
+            int stops = videoStops();
+            form.emulator.videoComponent.MEM_MODE = 5;
+            Click("step");
+            bool ended = Wait(() => videoStops() > stops, 5000);
+            form.emulator.videoComponent.MEM_MODE = 1;
+            Assert.True(ended);
+
+            // a stop given at once after run holds, and reset is refused while the ucore runs
+            Load("start\tnop\n" + Loop);
+            form.Invoke((MethodInvoker)(() => { Click("run"); Click("stop"); }));
+            Thread.Sleep(500);
+            ulong cycles = form.emulator.ucore.m_cycleCount;
+            Thread.Sleep(300);
+            Assert.Equal(cycles, form.emulator.ucore.m_cycleCount);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.ucore.m_cycleCount > cycles + 1000));
+            int refused = count("run/step is currently in progress");
+            Click("reset");
+            Assert.True(Wait(() => count("run/step is currently in progress") > refused));
+            Assert.True(form.emulator.ucore.m_cycleCount > cycles + 1000);
+        }
+
+        [Fact]
         public void DacFifoEntryGivesLeftAndRightChannels()
         {
             var audio = form.emulator.ucore.bus.ctrlMemory.audio;

@@ -47,19 +47,23 @@ namespace xcore_tests
             return file;
         }
 
-        /// <summary>An indexed BMP of 16 x 16 grey pixels whose pixel (x, y) has index (x + 16 y) mod used.</summary>
-        static string IndexedImage(string dir, int bits, int used)
+        /// <summary>An indexed BMP of width x height grey pixels whose pixel (x, y) has index (x + width y) mod used.</summary>
+        static string IndexedImage(string dir, int bits, int used, int width = 16, int height = 16)
         {
-            int colors = 1 << bits, rowBytes = 16 * bits / 8;
+            int colors = 1 << bits, rowBytes = (width * bits / 8 + 3) & ~3;
             var data = new MemoryStream();
             var w = new BinaryWriter(data);
-            w.Write((ushort)0x4D42); w.Write(54 + colors * 4 + rowBytes * 16); w.Write(0); w.Write(54 + colors * 4);
-            w.Write(40); w.Write(16); w.Write(16); w.Write((ushort)1); w.Write((ushort)bits); w.Write(0); w.Write(rowBytes * 16); w.Write(0); w.Write(0); w.Write(colors); w.Write(0);
+            w.Write((ushort)0x4D42); w.Write(54 + colors * 4 + rowBytes * height); w.Write(0); w.Write(54 + colors * 4);
+            w.Write(40); w.Write(width); w.Write(height); w.Write((ushort)1); w.Write((ushort)bits); w.Write(0); w.Write(rowBytes * height); w.Write(0); w.Write(0); w.Write(colors); w.Write(0);
             for (int c = 0; c < colors; c++)
                 w.Write(c * (255 / (colors - 1)) * 0x010101);
-            for (int y = 15; y >= 0; y--)
-                for (int x = 0; x < 16; x += 8 / bits)
-                    w.Write(bits == 8 ? (byte)((x + 16 * y) % used) : (byte)(((x + 16 * y) % 16) << 4 | ((x + 1 + 16 * y) % 16)));
+            for (int y = height - 1; y >= 0; y--)
+            {
+                for (int x = 0; x < width; x += 8 / bits)
+                    w.Write(bits == 8 ? (byte)((x + width * y) % used) : (byte)(((x + width * y) % 16) << 4 | ((x + 1 + width * y) % 16)));
+                for (int pad = width * bits / 8; pad < rowBytes; pad++)
+                    w.Write((byte)0);
+            }
             string file = Path.Combine(dir, "indexed" + bits + ".bmp");
             File.WriteAllBytes(file, data.ToArray());
             return file;
@@ -161,6 +165,17 @@ namespace xcore_tests
             Assert.Contains("default is 32)\n               -fl", Convert(""));
             string dir = Dir();
             Assert.Contains("color index (16 out of range (16)", Convert("-s " + IndexedImage(dir, 8, 17) + " -o " + Path.Combine(dir, "out") + " -f Linear_4"));
+        }
+
+        [Fact]
+        public void PaddedRowsAndAnOddPixelCount()
+        {
+            // 3 x 3 pixels: each row is padded to 4 bytes, and 9 pixels fill 4.5 bytes at 4 bits
+            string dir = Dir(), image = IndexedImage(dir, 8, 16, 3, 3), o = Path.Combine(dir, "out");
+            Convert("-s " + image + " -o " + o + " -f Linear_8");
+            Assert.Equal("000102030405060708", Hex(o + ".dat.raw"));
+            Assert.EndsWith("finish successfully\n", Convert("-s " + image + " -o " + o + " -f Linear_4"));
+            Assert.Equal("0123456780", Hex(o + ".dat.raw"));
         }
 
         [Fact]

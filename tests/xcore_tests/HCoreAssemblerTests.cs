@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using hcore_assembler_library;
 using xcore_tools;
@@ -83,6 +84,27 @@ namespace xcore_tests
                 " .space 2\n" +
                 " word txt\n", new Log());
             Assert.Equal(new uint[] { 1, 0x33, 0x33, 0x11, 0x22, 0x1234, 0x5600, 0x41, 0x42, 0x44, 5, 0, 0, 0xDF10000E }, words);
+        }
+
+        [Fact]
+        public void FalseBranchesMacroBodiesAndDecodedPaths()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "inc.hasm"), " word $11\n");
+            var words = assemble(
+                " .def FAST\n" +
+                " .ifdef FAST\n .macro m (a)\n word a\n .endmacro\n .endif\n" +
+                " .ifndef FAST\n .macro m (a)\n word 9\n .endmacro\n .incdir \"nowhere\"\n .include \"missing.hasm\"\n .incbin \"missing.bin\"\n .endif\n" +
+                " .macro twice (a)\n .ifdef FAST\n word a\n .endif\n word a\n .endmacro\n" +
+                " .execm m ($33)\n .execm twice ($44)\n" +
+                " .include \"" + Path.Combine(dir, "inc.hasm") + "\"\n", new Log());
+            Assert.Equal(new uint[] { 0x33, 0x44, 0x44, 0x11 }, words);
+
+            // ldc, gssr, a conditional st and uexec decode to the paths of the opcode table
+            var op = new hcore_assembler_library.Opcode.HOpcode();
+            var paths = new[] { 0xC6000000u, 0xC3000000u, 0x5420417Eu, 0x5C000000u }.Select(w => { op.decode(w); return op.getExecutionPathAsString() + " " + op.isInOrder(); });
+            Assert.Equal(new[] { "memory False", "in order True", "memory False", "uctrl False" }, paths);
         }
 
         [Fact]

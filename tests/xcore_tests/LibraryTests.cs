@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using GfxConvert;
 using RAWEdit;
 using Xunit;
@@ -7,20 +8,30 @@ namespace xcore_tests
 {
     public class LibraryTests : ISelectionAreaChange
     {
-        int notices;
-        public void changed() { notices++; }
+        int notices, seenHeight;
+        SelectionArea area;
+        public void changed() { notices++; seenHeight = area == null ? 0 : area.h; }
 
         [Fact]
         public void SelectionAreaNotifiesEachChangeAndScales()
         {
-            var area = new SelectionArea(this);
+            area = new SelectionArea(this);
             Assert.Equal(1, notices);
             area.set(3, 4, 16, 8);
             Assert.Equal(5, notices);
+            // the listener reads the value just stored
+            Assert.Equal(8, seenHeight);
             float x, y, w, h;
             area.get(2.0f, out x, out y, out w, out h);
             Assert.Equal(new[] { 6f, 8f, 32f, 16f }, new[] { x, y, w, h });
             Assert.Throws<NullReferenceException>(() => new SelectionArea(null));
+        }
+
+        [Fact]
+        public void DelayLineReturnsTheValueLengthCallsEarlier()
+        {
+            var line = new xcore_tools.Common.delay<int>(2);
+            Assert.Equal(new[] { 0, 0, 1, 2 }, new[] { 1, 2, 3, 4 }.Select(line.process));
         }
 
         [Fact]

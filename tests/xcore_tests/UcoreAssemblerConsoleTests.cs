@@ -114,6 +114,28 @@ namespace xcore_tests
             Assert.Contains("(default 16384)", GfxConvertConTests.Run("ucore_assembler_console.exe", ""));
         }
 
+        [Fact]
+        public void ConditionalMacrosIncludesAndStoreChecks()
+        {
+            string dir = Dir();
+            File.WriteAllText(Path.Combine(dir, "part.asm"), "\tmovei r4, 4\n");
+            File.WriteAllBytes(Path.Combine(dir, "empty.bin"), new byte[0]);
+            string source = "\t.def A\n" +
+                "\t.ifdef A\n\t.macro m (v)\n\tmovei r1, v\n\t.endmacro\n\t.endif\n" +
+                "\t.ifndef A\n\t.macro m (v)\n\tmovei r2, v\n\t.endmacro\n\t.incdir \"nowhere\"\n\t.include \"missing.asm\"\n\t.endif\n" +
+                "\t.macro c (v)\n\t.ifdef A\n\tmovei r3, v\n\t.endif\n\t.endmacro\n" +
+                "\t.execm m (1)\n\t.execm c (2)\n\t.include \"part.asm\"\n\t.incbin \"empty.bin\"\n\tssto far\n\t.org 40\nfar\tmovei r7, 1\n";
+            // saved with a byte order mark, as editors do
+            File.WriteAllText(Path.Combine(dir, "prog.asm"), source, new System.Text.UTF8Encoding(true));
+            GfxConvertConTests.Run("ucore_assembler_console.exe", "-s prog.asm -o out -sraw -stlength 42", dir);
+            var raw = File.ReadAllBytes(Path.Combine(dir, "out.raw"));
+            var words = Enumerable.Range(0, raw.Length / 2).Select(i => raw[2 * i] << 8 | raw[2 * i + 1]).ToArray();
+            Assert.Equal(42, words.Length);
+            Assert.Equal(new[] { 0x0101, 0x0302, 0x0404, 0xF1E8, 0xFFFF }, words.Take(5));
+            Assert.Equal(0x0701, words[40]);
+            Assert.Contains("Listing is greater as mif address count", GfxConvertConTests.Run("ucore_assembler_console.exe", "-s prog.asm -o out -smif -stlength 40", dir));
+        }
+
         [Theory]
         [InlineData("", "Usage: ucore_assembler_console -s sourceFile")]
         [InlineData("-o out", "error: no source file\n")]

@@ -107,12 +107,16 @@ namespace hcore_assembler_library {
                         case ".macro": {
                             lines[i].valid = false;
                             // recordMacro returns the index of .endmacro; the loop increment then
-                            // steps past it.
-                            i = recordMacro(lines, ref i, text, null);
+                            // steps past it. A false branch consumes the body but records nothing.
+                            i = recordMacro(lines, ref i, text, null, markAsInvalid);
                             break;
                         }
                         case ".execm": {
                             lines[i].valid = false;
+                            // A call in a false branch is not expanded.
+                            if (markAsInvalid) {
+                                break;
+                            }
                             if (!macros.ContainsKey(text)) {
                                 throw new Exception("Error: Unknown macro named '" + text + "' at " + lines[i].printable());
                             }
@@ -192,13 +196,20 @@ namespace hcore_assembler_library {
                     switch (cmd) {
                         case ".incdir": {
                             // Applies to every later .incbin and .include until it is set again;
-                            // with no .incdir the path starts with a backslash.
+                            // with no .incdir paths are relative to the working directory. A false
+                            // branch neither changes it nor reads the files named below.
+                            if (markAsInvalid) {
+                                break;
+                            }
                             m_incdir = name;
                             lines[i].valid = false;
                             break;
                         }
                         case ".incbin": {
-                            string path = m_incdir + "\\" + name;
+                            if (markAsInvalid) {
+                                break;
+                            }
+                            string path = Path.Combine(m_incdir, name);
                             using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None)) {
                                 // Odd file lengths are rounded up to a whole word; the missing low
                                 // byte of the last word reads as -1 and becomes 0.
@@ -226,7 +237,10 @@ namespace hcore_assembler_library {
                             break;
                         }
                         case ".include": {
-                            string path = m_incdir + "\\" + name;
+                            if (markAsInvalid) {
+                                break;
+                            }
+                            string path = Path.Combine(m_incdir, name);
                             string[] fileLines = File.ReadAllLines(path);
                             int lineNumber = 1;
                             foreach (string fileLine in fileLines) {
@@ -307,11 +321,15 @@ namespace hcore_assembler_library {
                     switch (cmd) {
                         case ".macro": {
                             lines[i].valid = false;
-                            i = recordMacro(lines, ref i, text, arguments);
+                            i = recordMacro(lines, ref i, text, arguments, markAsInvalid);
                             break;
                         }
                         case ".execm": {
                             lines[i].valid = false;
+                            // A call in a false branch is not expanded.
+                            if (markAsInvalid) {
+                                break;
+                            }
                             if (!macros.ContainsKey(text)) {
                                 throw new Exception("Error: Unknown macro named '" + text + "' at " + lines[i].printable());
                             }
@@ -382,9 +400,10 @@ namespace hcore_assembler_library {
 
         /// <summary>
         /// Takes every line up to .endmacro into the body, marked invalid, and returns the index of
-        /// .endmacro. Bare directives inside the body are dropped, not recorded.
+        /// .endmacro. Bare directives such as .endif are part of the body too. In a false branch
+        /// (markAsInvalid) the macro is not recorded.
         /// </summary>
-        private int recordMacro(List<Line> lines, ref int lineNumber, string macroName, string[] macroArguments) {
+        private int recordMacro(List<Line> lines, ref int lineNumber, string macroName, string[] macroArguments, bool markAsInvalid = false) {
             string body = "";
             bool foundEnd = false;
             lineNumber = lineNumber + 1;
@@ -398,10 +417,9 @@ namespace hcore_assembler_library {
                         lines[lineNumber].valid = false;
                         break;
                     }
-                } else {
-                    body += lines[lineNumber].value;
-                    body += "\n";
                 }
+                body += lines[lineNumber].value;
+                body += "\n";
                 lines[lineNumber].valid = false;
                 lineNumber = lineNumber + 1;
             }
@@ -409,7 +427,9 @@ namespace hcore_assembler_library {
                 throw new Exception("Error: Can´t find .endmacro for macro definition '" + macroName + "'");
             }
             // Dictionary.Add throws if a macro of the same name was already recorded.
-            macros.Add(macroName, new PreprocessorMacro(macroName, macroArguments, body));
+            if (!markAsInvalid) {
+                macros.Add(macroName, new PreprocessorMacro(macroName, macroArguments, body));
+            }
             return lineNumber;
         }
 

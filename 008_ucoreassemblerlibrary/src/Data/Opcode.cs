@@ -338,10 +338,11 @@ namespace ucore_assembler_library.Data
 
                 int count = data.Count;
                 // The check for instructions that use t as output is bounded against count, so it
-                // also runs near the end of the list.
+                // also runs near the end of the list. Like the checks above it looks only at the
+                // delay slots of an interruptible branch.
                 for (int i = 1 + index; i <= 4 + index; i++)
                 {
-                    if (i < count)
+                    if (m_irqInjectable && i < count)
                     {
                         Opcode iop = (Opcode)data[i];
                         if (iop.m_tout)

@@ -29,24 +29,27 @@ namespace ucore_emulator.Load
             try
             {
 #region 16 Bit Load
-                System.IO.FileStream fs1 = System.IO.File.OpenRead(filename);
-                System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1);
-                // The cast to int limits the file size to int.MaxValue bytes.
-                int fileLength = (int)fs1.Length;
-                for (uint i = 0; i < fileLength / 2; i++)
+                // The using blocks close the file when a read or a memory write throws.
+                using (System.IO.FileStream fs1 = System.IO.File.OpenRead(filename))
+                using (System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1))
                 {
-                    ushort w1 = br1.ReadUInt16();
-                    if (byteSwap)
+                    // The cast to int limits the file size to int.MaxValue bytes.
+                    int fileLength = (int)fs1.Length;
+                    for (uint i = 0; i < fileLength / 2; i++)
                     {
-                        // Example: the bytes 12 34 read as 0x3412 and become 0x1234.
-                        w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
+                        ushort w1 = br1.ReadUInt16();
+                        if (byteSwap)
+                        {
+                            // Example: the bytes 12 34 read as 0x3412 and become 0x1234.
+                            w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
+                        }
+                        mem.write(i, (ushort)(w1));
                     }
-                    mem.write(i, (ushort)(w1));
+                    printInterface.print("Load " + (fileLength / 2) + " words (16 Bit)\n");
+                    loadLength = (fileLength / 2);
+                    br1.Close();
+                    fs1.Close();
                 }
-                printInterface.print("Load " + (fileLength / 2) + " words (16 Bit)\n");
-                loadLength = (fileLength / 2);
-                br1.Close();
-                fs1.Close();
 #endregion 16 Bit Load
             }
             catch (Exception e)
@@ -67,19 +70,22 @@ namespace ucore_emulator.Load
             try
             {
                 #region 16 Bit Load
-                System.IO.FileStream fs1 = System.IO.File.OpenRead(filename);
-                System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1);
-                int fileLength = (int)fs1.Length;
-                for (uint i = 0; i < fileLength / 2; i++)
+                // The using blocks close the file when a read or a memory write throws.
+                using (System.IO.FileStream fs1 = System.IO.File.OpenRead(filename))
+                using (System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1))
                 {
-                    ushort w1 = br1.ReadUInt16();
-                    w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
-                    mem.write((uint)(i + addressOffset), (ushort)(w1));
+                    int fileLength = (int)fs1.Length;
+                    for (uint i = 0; i < fileLength / 2; i++)
+                    {
+                        ushort w1 = br1.ReadUInt16();
+                        w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
+                        mem.write((uint)(i + addressOffset), (ushort)(w1));
+                    }
+                    printInterface.print("Load " + (fileLength / 2) + " words (16 Bit) into external device\n");
+                    loadLength = (fileLength / 2);
+                    br1.Close();
+                    fs1.Close();
                 }
-                printInterface.print("Load " + (fileLength / 2) + " words (16 Bit) into external device\n");
-                loadLength = (fileLength / 2);
-                br1.Close();
-                fs1.Close();
                 #endregion 16 Bit Load
             }
             catch (Exception e)

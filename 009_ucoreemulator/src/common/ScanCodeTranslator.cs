@@ -167,8 +167,8 @@ namespace ucore_emulator.common
                 case Keys.NumPad9: if (pressed) { result.Add(0x7d); } else { result.Add(0xF0); result.Add(0x7d); } break;
                 case Keys.Multiply: if (pressed) { result.Add(0x7c); } else { result.Add(0xF0); result.Add(0x7c); } break;
                 case Keys.Add: if (pressed) { result.Add(0x79); } else { result.Add(0xF0); result.Add(0x79); } break;
-                // Separator is the only numpad key here sent with the 0xe0 prefix.
-                case Keys.Separator: if (pressed) { result.Add(0xE0); result.Add(0x4A); } else { result.Add(0xe0); result.Add(0xf0); result.Add(0x4a); } break;
+                // Numpad slash (Divide) is the only numpad key here sent with the 0xe0 prefix.
+                case Keys.Divide: if (pressed) { result.Add(0xE0); result.Add(0x4A); } else { result.Add(0xe0); result.Add(0xf0); result.Add(0x4a); } break;
                 case Keys.Subtract: if (pressed) { result.Add(0x7b); } else { result.Add(0xF0); result.Add(0x7b); } break;
                 case Keys.Decimal: if (pressed) { result.Add(0x71); } else { result.Add(0xF0); result.Add(0x71); } break;
                 case Keys.F1: if (pressed) { result.Add(0x05); } else { result.Add(0xF0); result.Add(0x05); } break;
@@ -228,7 +228,7 @@ namespace ucore_emulator.common
                 case Keys.Apps:
                 case Keys.IMEAccept | Keys.B:
                 case Keys.Sleep:
-                case Keys.Divide:
+                case Keys.Separator:
                 case Keys.F13:
                 case Keys.F14:
                 case Keys.F15:

@@ -67,9 +67,13 @@ namespace ucore_emulator.core
                 {
                     print(e.Message);
                 }
-                // The threads are not joined, so this fixed wait is all that keeps a running loop
-                // from stepping the old hcore array while it is replaced.
+                // stop has raised the flag even when it threw, so the hcore threads end; they are
+                // joined before the hcore array and thread slots are replaced under them.
                 System.Threading.Thread.Sleep(1000);
+                foreach (Thread t in this.m_hcoreThreads)
+                {
+                    if (t != null && t.IsAlive) t.Join();
+                }
                 print("make " + n +" HCores\n");
                 m_hcoreCount = n;
                 this.initHCores();             
@@ -102,7 +106,7 @@ namespace ucore_emulator.core
         bool m_reset;
         bool m_hcoreReset;
         ulong m_clkCount;
-        ulong m_clkCountHcore;
+        long m_clkCountHcore;
         ucore m_ucore;
         hcore[] m_hcores;
         ext_bus m_ext_bus;
@@ -176,10 +180,14 @@ namespace ucore_emulator.core
 
         #region kill
         /// <summary>
-        /// Only the ucore and video threads are aborted. The hcore threads are left alone.
+        /// The ucore, video and hcore threads are aborted, so none keeps the process alive.
         /// </summary>
         public void kill()
         {
+            foreach (Thread t in this.m_hcoreThreads)
+            {
+                if (t != null) t.Abort();
+            }
             if (this.m_ucoreThread != null)
             {
                 this.m_ucoreThread.Abort();
@@ -282,8 +290,8 @@ namespace ucore_emulator.core
         #region stop
         /// <summary>
         /// The shared flag is raised first, so every running thread stops even when threadAction
-        /// throws "core is not running" for a thread that has already ended; each main function
-        /// clears the flag when it starts.
+        /// throws "core is not running" for a thread that has already ended; threadAction clears
+        /// the flag before it starts a thread.
         /// </summary>
         public void stop()
         {
@@ -359,7 +367,9 @@ namespace ucore_emulator.core
                         this.hcoreMainFunction,
                         new HCoreThreadParameter(i, i)
                     );
-                    this.m_hcoreThreads[i].Priority = System.Threading.ThreadPriority.BelowNormal;
+                    // A one-step thread may already have ended, and an ended thread takes no
+                    // priority.
+                    try { this.m_hcoreThreads[i].Priority = System.Threading.ThreadPriority.BelowNormal; } catch (ThreadStateException) { }
                 }
             }
             // Refreshes the debug window at once so the single step shows without waiting for the
@@ -375,6 +385,11 @@ namespace ucore_emulator.core
         /// </summary>
         public void reset()
         {
+            // Refused while the ucore thread runs, which steps the same ucore and buses.
+            if (this.m_ucoreThread != null && this.m_ucoreThread.IsAlive)
+            {
+                throw new Exception("run/step is currently in progress\n");
+            }
             print("ucore reset\n");
             this.m_reset = true;
             this.m_hcoreReset = false;
@@ -405,7 +420,7 @@ namespace ucore_emulator.core
         {
             get
             {
-                return this.m_clkCountHcore;
+                return (ulong)this.m_clkCountHcore;
             }
         }
 
@@ -429,9 +444,7 @@ namespace ucore_emulator.core
             try
             {
                 long count = 0;
-                // Clearing the shared flag here could also undo a stop that was raised just before
-                // this thread started.
-                this.m_stop = false;
+                // The shared flag was cleared by threadAction before this thread started.
                 while (!this.m_stop)
                 {
                     if (count == this.m_runCount)
@@ -469,7 +482,6 @@ namespace ucore_emulator.core
             string s1 = "";
             try
             {
-                this.m_stop = false;
                 while (!this.m_stop)
                 {
                     if (count == this.m_runCount)
@@ -519,7 +531,6 @@ namespace ucore_emulator.core
             string s1 = "";
             try
             {
-                this.m_stop = false;
                 while (!this.m_stop)
                 {
                     if (count == this.m_runCount)
@@ -539,7 +550,7 @@ namespace ucore_emulator.core
                             this.m_hcoreReset = false;
                         }
                         h.step();
-                        this.m_clkCountHcore++;
+                        Interlocked.Increment(ref this.m_clkCountHcore);
                     }
                 }
             }
@@ -622,6 +633,12 @@ namespace ucore_emulator.core
             else if (ethread.ThreadState == System.Threading.ThreadState.Unstarted || ethread.ThreadState == System.Threading.ThreadState.Stopped)
             {
                 ethread = new Thread(threadMainFunction);
+                // Cleared here, before the thread starts, so a stop raised right after start is
+                // not undone by the new thread.
+                if (mode != internalThreadModes.I_STOP)
+                {
+                    this.m_stop = false;
+                }
                 switch (mode)
                 {
                     case internalThreadModes.I_STEP:

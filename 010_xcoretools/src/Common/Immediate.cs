@@ -8,10 +8,13 @@ namespace xcore_tools.Common {
             // Example for widthBits 8: signed accepts -128 .. 127 and unsigned accepts 0 .. 255.
             int maxUnsigned = signed ? ((1 << widthBits) - 1) / 2 : (1 << widthBits) - 1;
             int minVal = signed ? -((1 << widthBits) / 2) : 0;
-            // cut masks din to its low widthBits bits before the range check, so an unsigned value
-            // that is too wide wraps and passes.
+            // cut masks din to its low widthBits bits before the range check, so a value that is
+            // too wide wraps and passes; a signed field takes those bits as two's complement.
             if (cut) {
                 din = din & maxVal;
+                if (signed && din > maxUnsigned) {
+                    din -= maxVal + 1;
+                }
             }
             if (din < minVal || din > maxUnsigned) {
                 throw new Exception(String.Format("Illegal immediate value  '" + din + "' type {0} range is ({1} .. {2})", signed ? "signed" : "unsigned", minVal, maxUnsigned));

@@ -161,12 +161,12 @@ namespace xcore_tools.Common {
         }
 
         public T process(T data) {
+            // The oldest slot is read before it is overwritten, so length 1 delays by one call.
+            T oldest = buffer[counter];
             buffer[counter] = data;
             counter++;
-            // The counter now points at the oldest slot, which the next call overwrites. With
-            // length 1 the input comes straight back.
             counter %= length;
-            return buffer[counter];
+            return oldest;
         }
     }
 }

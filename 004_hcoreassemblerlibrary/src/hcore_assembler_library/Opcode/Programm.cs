@@ -113,8 +113,8 @@ namespace hcore_assembler_library.Opcode
         /// <param name="defines">Dictionary with all defines; key is the name, value is a String providing a hex, dec or tas (0xdeadbeef) value</param>
         public void addDefines(Dictionary<string, string> defines)
         {
-            // A define whose value cannot be converted is silently dropped; the remaining defines
-            // are still added.
+            // A define whose value cannot be converted is dropped with a warning, unless it has no
+            // value at all; the remaining defines are still added.
             foreach (KeyValuePair<string, string> entry in defines)
             {
                 // get the key
@@ -127,6 +127,8 @@ namespace hcore_assembler_library.Opcode
                 }
                 catch (Exception)
                 {
+                    if (entry.Value != "")
+                        print("Warning: define '" + key + "' value '" + entry.Value + "' is no number\n");
                 }
 
             }
@@ -162,13 +164,14 @@ namespace hcore_assembler_library.Opcode
 
 
             // Check HRAW loop
-            for (int x = 0; x < (size-4); x++) {
+            // The last opcodes are checked too; past the end there is nothing to compare with.
+            for (int x = 0; x < (size-1); x++) {
 
                 // create four entries
                 HOpcode s1 = data1[x];
                 HOpcode s2 = data1[x + 1];
-                HOpcode s3 = data1[x + 2];
-                HOpcode s4 = data1[x + 3];
+                HOpcode s3 = (x + 2 < size) ? data1[x + 2] : null;
+                HOpcode s4 = (x + 3 < size) ? data1[x + 3] : null;
 
                 // check RC lock
                 if ((s1.useCAsReg && s1.isRCWE) && !s1.canLockReg)
@@ -190,10 +193,10 @@ namespace hcore_assembler_library.Opcode
                         print(string.Format("RAW Hazard +1 Cycle RB read r{0} write r{1} at Line {2} in File {3}\n", s2.RB, RC, ln.line, ln.filename));
                     }
 
-                    if (s3.useAAsReg && s3.RA == RC) {
+                    if (s3 != null && s3.useAAsReg && s3.RA == RC) {
                         print(string.Format("RAW Hazard +2 Cycle RA read r{0} write r{1} at Line {2} in File {3}\n", s3.RA, RC, ln.line, ln.filename));
                     }
-                    if (s3.useBAsReg && s3.RB == RC) {
+                    if (s3 != null && s3.useBAsReg && s3.RB == RC) {
                         print(string.Format("RAW Hazard +2 Cycle RB read r{0} write r{1} at Line {2} in File {3}\n", s3.RB, RC, ln.line, ln.filename));
                     }
                 }

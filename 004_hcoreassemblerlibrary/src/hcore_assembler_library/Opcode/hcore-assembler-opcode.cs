@@ -669,22 +669,23 @@ namespace hcore_assembler_library.Opcode
                 m_opcode = extr(din, 29, 24);
                 m_cc = 0;
 
-                // Unconditional ids 0..4 and 5..6 are mapped to the memory and uctrl paths. These
-                // are fixed lists and differ from the table for id 4 (sssr), which the table marks
-                // as inOrder.
+                // Unconditional ids follow the table: ld, ldw, ldws and ldc take the memory path,
+                // uexecs the uctrl path, and gssr and sssr run in order.
                 switch (m_opcode)
                 {
                     case 0x00:
                     case 0x01:
                     case 0x02:
-                    case 0x03:
-                    case 0x04:
+                    case 0x06:
                         m_executionPath = HOpcodeExecutionPath_e.memoryOutOfOrder;
                         break;
 
                     case 0x05:
-                    case 0x06:
                         m_executionPath = HOpcodeExecutionPath_e.uctrlOutOfOrder;
+                        break;
+                    case 0x03:
+                    case 0x04:
+                        m_executionPath = HOpcodeExecutionPath_e.inOrder;
                         break;
                     default:
                         break;
@@ -696,6 +697,9 @@ namespace hcore_assembler_library.Opcode
                 m_executionPath = HOpcodeExecutionPath_e.inOrder;
                 m_opcode = extr(din, 31, 26);
                 m_cc = extr(din, 25, 24);
+                // The stores and uexec leave the in-order path, as the table says.
+                if (m_hDesc.getOpcode(m_opcode, true) != null)
+                    m_executionPath = m_hDesc.getOpcode(m_opcode, true).path;
             }
             m_aibico = extr(din, 23, 21);
             switch (m_aibico)
@@ -746,7 +750,7 @@ namespace hcore_assembler_library.Opcode
                     m_rb = 0;
                     // The 21-bit field is sign-extended from bit 20, so a field of 0x1FFFFF
                     // decodes as -1.
-                    m_imm = (uint)exts(extr(din, 20, 0), 20);
+                    m_imm = (int)exts(extr(din, 20, 0), 20);
                     break;
             }
         }
@@ -857,11 +861,11 @@ namespace hcore_assembler_library.Opcode
         }
 
         /// <summary>
-        /// Only conditional opcodes run in order; every unconditional form reports false here.
+        /// True for the opcodes that take neither the memory nor the uctrl path.
         /// </summary>
         public bool isInOrder()
         {
-            return (m_withCondition);
+            return (m_executionPath == HOpcodeExecutionPath_e.inOrder);
         }
 
         public HOpcodeExecutionPath_e getExecutionPath()

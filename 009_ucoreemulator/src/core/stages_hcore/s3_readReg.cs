@@ -70,12 +70,6 @@ namespace ucore_emulator.core.stages_hcore
                         regLockStall = true;
                         throw new Exception("s3_readReg: Error: Outoforder lock to and already locked register WriteToWrite Hazard");
                 }
-                else
-                {
-                    // Set before the source check, so an instruction whose destination is also a
-                    // source stalls on its own lock.
-                    m_regLocks[din.rc] = true;
-                }
             }
             /* regs */
             dout.ra_data = m_regs[din.ra & 0x7f];
@@ -90,6 +84,13 @@ namespace ucore_emulator.core.stages_hcore
                 dout.condition_out = hcondition_t.hcc_ever;
                 dout.opcode_out = hopcode_t.hope_skip;
                 dout.rc_we_through_out = false;
+            }
+            // The lock is taken only once the instruction issues, after the source check, so a
+            // stalled load does not keep it and a destination that is also a source does not
+            // stall on its own lock.
+            else if (din.rc_lock)
+            {
+                m_regLocks[din.rc] = true;
             }
         }
 

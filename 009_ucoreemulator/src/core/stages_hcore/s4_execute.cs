@@ -530,7 +530,8 @@ namespace ucore_emulator.core.stages_hcore
                 if (dout.rc_we == false)
                 {
                     memoryRecive(dout);
-                    uctrlRecive(dout);
+                    if (dout.rc_we == false)
+                        uctrlRecive(dout);
                 }
                 // Sending happens after receiving, so a load issued this cycle returns its data no
                 // earlier than the next cycle.
@@ -545,6 +546,7 @@ namespace ucore_emulator.core.stages_hcore
         private void uctrlRecive(hc_s4_out_s5_in dout)
         {
             /* write data from uctrl to reg */
+            lock (m_fifoFromUctrlLock)
             if (m_fifoFromUctrl.Count != 0){
                 if (m_fifoUctrlDestHold.Count == 0){
                     throw new Exception("hcore:execute Error: got incomming data from uctrl but no destination is available!");

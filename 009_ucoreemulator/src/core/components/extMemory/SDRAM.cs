@@ -62,9 +62,10 @@ namespace ucore_emulator.core.components.extMemory
         // ------------------------------------------------------------------------
         public void write(uint adr, uint value)
         {
-            // 32-bit writes are big-endian across two words at adr and adr+1 with no alignment.
-            m_mem[adr & m_sizeMask] = (UInt16)(value >> 16);
-            m_mem[(adr +1) & m_sizeMask] = (UInt16)(value);
+            // 32-bit writes are big-endian across two words, aligned to an even address like the
+            // 32-bit read.
+            m_mem[(adr & ~(uint)0x1) & m_sizeMask] = (UInt16)(value >> 16);
+            m_mem[((adr & ~(uint)0x1) + 1) & m_sizeMask] = (UInt16)(value);
         }
 
 
@@ -73,8 +74,7 @@ namespace ucore_emulator.core.components.extMemory
         // ------------------------------------------------------------------------
         public void read(uint adr, out uint value)
         {
-            // 32-bit reads clear bit 0 first, so an odd-address 32-bit write is not read back by a
-            // 32-bit read at the same address.
+            // 32-bit reads clear bit 0 first, as 32-bit writes do.
             value = (UInt32)(m_mem[((adr & ~(uint)0x1)+1) & m_sizeMask]);
             value |= (UInt32)(m_mem[(adr & ~(uint)0x1) & m_sizeMask] << 16);
         }

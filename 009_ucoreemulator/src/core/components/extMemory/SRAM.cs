@@ -61,9 +61,9 @@ namespace ucore_emulator.core.components.extMemory
         // ------------------------------------------------------------------------
         public void write(uint adr, uint value)
         {
-            // Big-endian word order with no alignment, the same as SDRAM.
-            m_mem[adr & m_sizeMask] = (UInt16)(value >> 16);
-            m_mem[(adr +1) & m_sizeMask] = (UInt16)(value);
+            // Big-endian word order aligned to an even address, the same as SDRAM.
+            m_mem[(adr & ~(uint)0x1) & m_sizeMask] = (UInt16)(value >> 16);
+            m_mem[((adr & ~(uint)0x1) + 1) & m_sizeMask] = (UInt16)(value);
         }
 
 
@@ -72,7 +72,7 @@ namespace ucore_emulator.core.components.extMemory
         // ------------------------------------------------------------------------
         public void read(uint adr, out uint value)
         {
-            // The read aligns to an even address while the write does not, the same as SDRAM.
+            // The read aligns to an even address like the write, the same as SDRAM.
             value = (UInt32)(m_mem[((adr & ~(uint)0x1)+1) & m_sizeMask]);
             value |= (UInt32)(m_mem[(adr & ~(uint)0x1) & m_sizeMask] << 16);
         }

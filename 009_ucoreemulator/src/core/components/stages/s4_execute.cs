@@ -230,7 +230,7 @@ namespace ucore_emulator.core.components.stages
 			case opcode_t.ope_mulsts:   
                 if(m_t) 
                 { 
-                    int res = din.reg_data_b * din.reg_data_a;
+                    int res = (short)din.reg_data_b * (short)din.reg_data_a;
                     dout.alu_data_c = (ushort)res;
                      m_mulHigh =(ushort)((res >> 16));
 
@@ -723,7 +723,8 @@ namespace ucore_emulator.core.components.stages
             UInt32 c = (UInt32)(a + b + (cin ? 1 : 0));
             
             cout = c > 0xffff;
-            long v = ((a ^ b) & (b ^ c) & 0x8000);
+            // Overflow: both operands have one sign and the sum has the other.
+            long v = (~(a ^ b) & (a ^ c) & 0x8000);
             vtt = !(v == 0);
 			return (UInt16)(c); 			
 		}
@@ -733,7 +734,8 @@ namespace ucore_emulator.core.components.stages
             UInt32 c = (UInt32)(a - b + (cin ? 1 : 0) - 1);
 
             cout = c <= 0xffff;
-            long v = ((a ^ b) & (b ^ c) & 0x8000);
+            // Overflow: the operands differ in sign and the difference differs from a.
+            long v = ((a ^ b) & (a ^ c) & 0x8000);
             vtt = !(v == 0);
 			return (UInt16) (c);
 		}

@@ -31,6 +31,7 @@ namespace ucore_emulator.core.components.stages_hcore
             // dout is the same object held in m_out on every call, not a new copy.
             dout = m_out;
             dout.pc_out = din.pc_out;
+            dout.debug_pc = din.debug_pc;
             dout.rc = din.rc;
             dout.rc_data = din.rc_data;
             dout.rc_unlock = din.rc_unlock;

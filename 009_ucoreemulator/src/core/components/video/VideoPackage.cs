@@ -205,8 +205,7 @@ namespace ucore_emulator.core.components.video
                     for (int i = 0; i < width; adru += 2)
                     {
                         m_extBus.read(adru + MEM_STARTADR, out d0);
-                        // For any MEM_MODE other than 0 to 3, i never advances and this loop does
-                        // not end.
+                        // Any MEM_MODE other than 0 to 3 draws one black pixel per word.
                         switch (MEM_MODE)
                         {
                             case 0:
@@ -253,6 +252,9 @@ namespace ucore_emulator.core.components.video
                                 mix |= ((d0 >> 4) & 0b1111) << 12;
                                 mix |= ((d0) & 0b1111) << 4;
                                 m_screenBuffer[i++ + j * width] = mix;
+                                break;
+                            default:
+                                m_screenBuffer[i++ + j * width] = 0;
                                 break;
                         }
                     }

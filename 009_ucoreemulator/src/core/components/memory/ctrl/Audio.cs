@@ -300,10 +300,9 @@ namespace ucore_emulator.core.components.memory.ctrl
         {
             float fLeft = left;
             float fRight = right;
-            // Scales by 65536. A 23-bit sample can therefore reach about ±64, well beyond the ±1.0
-            // float range.
-            fLeft /= 65536;
-            fRight /= 65536;
+            // Scales by 2^23, so a full-range 24-bit sample reaches ±1.0.
+            fLeft /= 8388608;
+            fRight /= 8388608;
             m_sampleWaveProvider.pushLRData(fLeft, fRight);
         }
 
