@@ -180,7 +180,8 @@ namespace ucore_emulator.core
 
         #region kill
         /// <summary>
-        /// The ucore, video and hcore threads are aborted, so none keeps the process alive.
+        /// The ucore, video and hcore threads are aborted, so none keeps the process alive, and
+        /// the sound device is released.
         /// </summary>
         public void kill()
         {
@@ -198,6 +199,7 @@ namespace ucore_emulator.core
             }
             this.m_ucoreThread = null;
             this.m_videoThread = null;
+            this.m_ucoreBus.ctrlMemory.audio.cleanup();
         }
         public VideoComponent videoComponent
         {

@@ -125,6 +125,14 @@ namespace ucore_emulator.core.components.memory.ctrl
             get { return m_dacFifo.Count; }
         }
 
+        /// <summary>
+        /// Stops and releases the output device opened by the constructor.
+        /// </summary>
+        public void cleanup()
+        {
+            m_audioRaw.cleanup();
+        }
+
         public void reset()
         {
             m_dacFifoIrq = false;
