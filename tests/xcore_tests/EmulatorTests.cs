@@ -164,7 +164,9 @@ namespace xcore_tests
         public void ReleasedHcoreRunsFromSdram()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "start nop\n move r1, 85\n move r2, 88\nloop br loop\n nop\n nop\n nop\n nop\n nop\n");
+            // r4 = $D0000055 in SDRAM, then a load into r4 whose address comes from r4 itself
+            File.WriteAllText(file, "start nop\n move r1, 85\n move r3, 0\n move r5, $d\n lsl r5, last, 12\n nop\n nop\n nop\n move r4, $55\n moveh r4, last, r5\n nop\n nop\n nop\n ld r4, r4, r3\n nop\n nop\n nop\n nop\n" +
+                " move r2, 88\nloop br loop\n nop\n nop\n nop\n nop\n nop\n");
             var assembler = new HCoreAssembler(new Log()) { sourceFile = file };
             assembler.parse(new Dictionary<string, string>(), false);
             // hcore 0: pc $DF100000 (config 0 and 1), then 0xFF releases the reset
@@ -182,6 +184,9 @@ namespace xcore_tests
             Click("run");
             Assert.True(Wait(() => form.emulator.getHCore(0).getRegValue(2) == 88));
             Assert.Equal(85u, form.emulator.getHCore(0).getRegValue(1));
+            uint loaded;
+            form.emulator.getExtBus().read(0xD0000055, out loaded);
+            Assert.Equal(loaded, form.emulator.getHCore(0).getRegValue(4));
         }
 
         [Fact]
