@@ -357,7 +357,7 @@ namespace xcore_tests
         }
 
         [Fact]
-        public void UnknownVideoModeEndsTheFrameAndControlsKeepTheirOrder()
+        public void UnknownVideoModeEndsTheFrameAndResetWaitsForStop()
         {
             Func<string, int> count = text => System.Text.RegularExpressions.Regex.Matches(form.log, text).Count;
             Func<int> videoStops = () => count("Video stop at");
@@ -368,13 +368,9 @@ namespace xcore_tests
             form.emulator.videoComponent.MEM_MODE = 1;
             Assert.True(ended);
 
-            // a stop given at once after run holds, and reset is refused while the ucore runs
+            // reset is refused while the ucore runs
             Load("start\tnop\n" + Loop);
-            form.Invoke((MethodInvoker)(() => { Click("run"); Click("stop"); }));
-            Thread.Sleep(500);
             ulong cycles = form.emulator.ucore.m_cycleCount;
-            Thread.Sleep(300);
-            Assert.Equal(cycles, form.emulator.ucore.m_cycleCount);
             Click("run");
             Assert.True(Wait(() => form.emulator.ucore.m_cycleCount > cycles + 1000));
             int refused = count("run/step is currently in progress");

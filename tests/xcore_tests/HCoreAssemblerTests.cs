@@ -93,12 +93,12 @@ namespace xcore_tests
             Directory.CreateDirectory(dir);
             File.WriteAllText(Path.Combine(dir, "inc.hasm"), " word $11\n");
             var words = assemble(
-                " .def FAST\n" +
+                " .def FAST\n .incdir \"" + dir + "\"\n" +
                 " .ifdef FAST\n .macro m (a)\n word a\n .endmacro\n .endif\n" +
                 " .ifndef FAST\n .macro m (a)\n word 9\n .endmacro\n .incdir \"nowhere\"\n .include \"missing.hasm\"\n .incbin \"missing.bin\"\n .endif\n" +
                 " .macro twice (a)\n .ifdef FAST\n word a\n .endif\n word a\n .endmacro\n" +
                 " .execm m ($33)\n .execm twice ($44)\n" +
-                " .include \"" + Path.Combine(dir, "inc.hasm") + "\"\n", new Log());
+                " .include \"inc.hasm\"\n", new Log());
             Assert.Equal(new uint[] { 0x33, 0x44, 0x44, 0x11 }, words);
 
             // ldc, gssr, a conditional st and uexec decode to the paths of the opcode table

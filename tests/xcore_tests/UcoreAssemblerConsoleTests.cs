@@ -120,7 +120,7 @@ namespace xcore_tests
             string dir = Dir();
             File.WriteAllText(Path.Combine(dir, "part.asm"), "\tmovei r4, 4\n");
             File.WriteAllBytes(Path.Combine(dir, "empty.bin"), new byte[0]);
-            string source = "\t.def A\n" +
+            string source = "\t.def A\n\t.incdir \".\"\n" +
                 "\t.ifdef A\n\t.macro m (v)\n\tmovei r1, v\n\t.endmacro\n\t.endif\n" +
                 "\t.ifndef A\n\t.macro m (v)\n\tmovei r2, v\n\t.endmacro\n\t.incdir \"nowhere\"\n\t.include \"missing.asm\"\n\t.endif\n" +
                 "\t.macro c (v)\n\t.ifdef A\n\tmovei r3, v\n\t.endif\n\t.endmacro\n" +
