@@ -357,7 +357,7 @@ namespace xcore_tests
         }
 
         [Fact]
-        public void UnknownVideoModeEndsTheFrameAndResetWaitsForStop()
+        public void UnknownVideoModeEndsTheFrameAndResetIsRefusedWhileRunning()
         {
             Func<string, int> count = text => System.Text.RegularExpressions.Regex.Matches(form.log, text).Count;
             Func<int> videoStops = () => count("Video stop at");

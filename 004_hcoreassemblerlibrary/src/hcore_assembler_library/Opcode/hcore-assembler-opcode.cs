@@ -698,8 +698,9 @@ namespace hcore_assembler_library.Opcode
                 m_opcode = extr(din, 31, 26);
                 m_cc = extr(din, 25, 24);
                 // The stores and uexec leave the in-order path, as the table says.
-                if (m_hDesc.getOpcode(m_opcode, true) != null)
-                    m_executionPath = m_hDesc.getOpcode(m_opcode, true).path;
+                var tmpOpcode = m_hDesc.getOpcode(m_opcode, true);
+                if (tmpOpcode != null)
+                    m_executionPath = tmpOpcode.path;
             }
             m_aibico = extr(din, 23, 21);
             switch (m_aibico)
