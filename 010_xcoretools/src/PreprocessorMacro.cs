@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 
@@ -23,7 +22,7 @@ namespace xcore_tools {
             // Whole identifiers that name a parameter are replaced in one pass, so a parameter
             // name inside another name or inside an inserted argument stays as it is.
             if (args != null) {
-                if (iargs.Count() != args.Count()) {
+                if (iargs.Length != args.Length) {
                     throw new Exception("Error at preprocessor macro resolving, argument count is not equal to definition at macro name '" + name + "'");
                 }
                 _text = Regex.Replace(_text, "[A-Za-z_][A-Za-z0-9_]*", m => {

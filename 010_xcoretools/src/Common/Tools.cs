@@ -55,7 +55,7 @@ namespace xcore_tools.Common {
         }
 
         public double calculate(long s1, long s2) {
-            return (double)(s1-s2) / (double)this.frequency();
+            return (double)(s1-s2) / this.frequency();
         }
 
         public long current() {
@@ -81,32 +81,32 @@ namespace xcore_tools.Common {
     public class bitExtraction {
         // sign-extend words to signed 32-bit int & signed 64-bit int
         protected static Int32 exts(ushort din, int w) {
-            int reg = 31-w;
+            int sft = 31-w;
             Int32 intDin = din;
-            intDin <<= reg;
-            intDin >>= reg;
+            intDin <<= sft;
+            intDin >>= sft;
             return intDin;
         }
         protected static Int32 exts(UInt32 din, int w) {
-            int reg = 31-w;
+            int sft = 31-w;
             Int32 intDin = (Int32)din;
-            intDin <<= reg;
-            intDin >>= reg;
+            intDin <<= sft;
+            intDin >>= sft;
             return intDin;
         }
         protected static Int64 exts(UInt64 din, int w) {
-            int reg = 63-w;
+            int sft = 63-w;
             Int64 intDin = (Int64)din;
-            intDin <<= reg;
-            intDin >>= reg;
+            intDin <<= sft;
+            intDin >>= sft;
             return intDin;
         }
         // general bit extraction routines
         protected static ushort extr(ushort din, int e, int s) { // end start
-            int reg = 15-e;
+            int sft = 15-e;
             // The compound shift narrows back to ushort, so the bits above e are dropped here.
-            din <<= reg; // left align
-            din >>= reg+s; // right align
+            din <<= sft; // left align
+            din >>= sft+s; // right align
             return din;
         }
         protected static ushort extr(ushort din, int e) {
@@ -114,9 +114,9 @@ namespace xcore_tools.Common {
         }
 
         protected static UInt32 extr(UInt32 din, int e, int s) { // end start
-            int reg = 31-e;
-            din <<= reg; // left align
-            din >>= reg+s; // right align
+            int sft = 31-e;
+            din <<= sft; // left align
+            din >>= sft+s; // right align
             return din;
         }
         protected static UInt32 extr(UInt32 din, int e) {
@@ -124,9 +124,9 @@ namespace xcore_tools.Common {
         }
 
         protected static UInt64 extr(UInt64 din, int e, int s) { // end start
-            int reg = 63-e;
-            din <<= reg; // left align
-            din >>= reg+s; // right align
+            int sft = 63-e;
+            din <<= sft; // left align
+            din >>= sft+s; // right align
             return din;
         }
         protected static UInt64 extr(UInt64 din, int e) {
@@ -134,10 +134,10 @@ namespace xcore_tools.Common {
         }
 
         protected static Common.UInt128 extr(Common.UInt128 din, int e, int s) { // end start
-            int reg = 127-e;
+            int sft = 127-e;
             // These rely on UInt128's shift operators to move bits across the 64-bit halves.
-            din <<= reg; // left align
-            din >>= reg+s; // right align
+            din <<= sft; // left align
+            din >>= sft+s; // right align
             return din;
         }
         protected static Common.UInt128 extr(Common.UInt128 din, int e) {
