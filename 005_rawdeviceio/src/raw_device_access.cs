@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using System.Text;
 using System.IO;
 using Microsoft.Win32.SafeHandles;
 
@@ -37,7 +36,7 @@ namespace raw_device_io
         /// <returns>List of devices matching drive type(s).</returns>
         public List<DriveInfo> getDevices(params DriveType[] deviceFilter)
         {
-            List<DriveInfo> avaliable_removables = new List<DriveInfo>();
+            List<DriveInfo> matchingDevices = new List<DriveInfo>();
 
             // Only drives whose type is listed in the filter are kept. An empty filter gives an
             // empty list.
@@ -57,11 +56,11 @@ namespace raw_device_io
 
                 if (matched)
                 {
-                    avaliable_removables.Add(d);
+                    matchingDevices.Add(d);
                 }
             }
 
-            return avaliable_removables; // We're done, return
+            return matchingDevices; // We're done, return
         }
 
         #region Devices IO methods
@@ -83,7 +82,7 @@ namespace raw_device_io
                 // "\\.\E:".
                 string deviceRef = string.Format("\\\\.\\{0}", deviceName.TrimEnd(new[] { '\\' }));
                 IntPtr device = CreateFile(deviceRef,
-                    (int)(FileAccess.Read),
+                    (int)FileAccess.Read,
                     FileShare.ReadWrite,
                     IntPtr.Zero,
                     FileMode.Open,
@@ -102,8 +101,6 @@ namespace raw_device_io
                     using (FileStream fStream = new FileStream(dHandle,
                         FileAccess.Read, readLength, false))
                     {
-                        UTF8Encoding encoding = new UTF8Encoding(true);
-
                         fStream.Seek(readStart, SeekOrigin.Begin);
 
                         // A device that returns fewer bytes than asked for is an error, not zeros.
@@ -168,7 +165,7 @@ namespace raw_device_io
 
                 string deviceRef = string.Format("\\\\.\\{0}", deviceName.TrimEnd(new[] { '\\' }));
                 IntPtr device = CreateFile(deviceRef,
-                    (int)(FileAccess.Write),
+                    (int)FileAccess.Write,
                     FileShare.ReadWrite,
                     IntPtr.Zero,
                     FileMode.Open,
@@ -184,7 +181,6 @@ namespace raw_device_io
                     using (FileStream fStream = new FileStream(dHandle,
                         FileAccess.Write, writeLength, false))
                     {
-                        UTF8Encoding encoding = new UTF8Encoding(true);
                         fStream.Seek(writeStart, SeekOrigin.Begin);
                         fStream.Write(wBytes, 0, writeLength);
                         // Flush sends the buffered data to the device before the handle is closed.
