@@ -1,5 +1,5 @@
 /* Stand-in for the Windows raw disk device layer (kernel32's CreateFile), built by
- * 005_rawdeviceio as libkernel32.so. CreateFile opens the path that follows the "\\.\"
+ * raw_device_io as libkernel32.so. CreateFile opens the path that follows the "\\.\"
  * prefix, an image file standing in for the drive, and returns its file descriptor,
  * or -1 when it can't. desiredAccess 1 reads, 2 writes. */
 #include <fcntl.h>
