@@ -183,7 +183,7 @@ namespace gfx_convert_library
                     // next byte. Example: (255,128,64) gives 0x0F then 0x84.
                     byte red = (byte)(tmpColor.R / 16);
                     byte green_blue = (byte)(((tmpColor.G / 16) << 4) | (tmpColor.B / 16));
-                    m_printInterface.printd(String.Format("Color {0:D3} ${1:X2}{2:X2}\n",prtCnt++,(uint)red,(uint)green_blue));
+                    m_printInterface.printd(String.Format("Color {0:D3} ${1:X2}{2:X2}\n",prtCnt++,red,green_blue));
                     palBw.Write(red);
                     palBw.Write(green_blue);
                 }
@@ -251,43 +251,43 @@ namespace gfx_convert_library
         /// Reads the w by h region at (x,y) into m_gfx, tile by tile for tiled formats or in one
         /// pass for linear ones, then copies the image palette.
         /// </summary>
-        unsafe public void convert(Bitmap m_image,uint x, uint y, uint w, uint h)
+        unsafe public void convert(Bitmap image,uint x, uint y, uint w, uint h)
         {
             // Both lists are cleared so repeated calls do not append to earlier results.
             m_gfx.Clear();
             m_pal.Clear();
             uint tileWidth = 1;
             uint tileHeight = 1;
-            uint colorBitWidth = 1;
+            uint colorCount = 1;
             PixelFormat iFormat = PixelFormat.Undefined;
             if (m_oFormat == Outputformats_e.Tiled_16x16PixelBlock_4BitColor)
             {
                 tileWidth = 16;
                 tileHeight = 16;
-                // colorBitWidth is the number of colors allowed, used as the upper index limit in
+                // colorCount is the number of colors allowed, used as the upper index limit in
                 // converTile.
-                colorBitWidth = 16;
+                colorCount = 16;
                 iFormat = PixelFormat.Format4bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.Tiled_8x8PixelBlock_4BitColor)
             {
                 tileWidth = 8;
                 tileHeight = 8;
-                colorBitWidth = 16;
+                colorCount = 16;
                 iFormat = PixelFormat.Format4bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.Tiled_16x16PixelBlock_8BitColor)
             {
                 tileWidth = 16;
                 tileHeight = 16;
-                colorBitWidth = 256;
+                colorCount = 256;
                 iFormat = PixelFormat.Format8bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.Tiled_8x8PixelBlock_8BitColor)
             {
                 tileWidth = 8;
                 tileHeight = 8;
-                colorBitWidth = 256;
+                colorCount = 256;
                 iFormat = PixelFormat.Format8bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.linear_4BitColor)
@@ -295,7 +295,7 @@ namespace gfx_convert_library
                 //we expect every pixel to be stored as one byte (PixelIndex)
                 tileWidth = w;
                 tileHeight = h;
-                colorBitWidth = 16;
+                colorCount = 16;
                 iFormat = PixelFormat.Format8bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.linear_8BitColor)
@@ -303,7 +303,7 @@ namespace gfx_convert_library
                 //we expect every pixel to be stored as one byte (PixelIndex)
                 tileWidth = w;
                 tileHeight = h;
-                colorBitWidth = 256;
+                colorCount = 256;
                 iFormat = PixelFormat.Format8bppIndexed;
             }
             else if (m_oFormat == Outputformats_e.Linear_1BitColor ||
@@ -318,7 +318,7 @@ namespace gfx_convert_library
                 tileHeight = h;
                 // Direct-color formats allow any 32-bit value, so the range check never rejects a
                 // pixel.
-                colorBitWidth = uint.MaxValue;
+                colorCount = uint.MaxValue;
                 iFormat = PixelFormat.Format32bppArgb; //the regular linear format
             }
             
@@ -327,7 +327,7 @@ namespace gfx_convert_library
             {
                 // The whole image is locked in the format the output needs; GDI+ refuses
                 // conversions it cannot do, which is reported as a color depth mismatch.
-                bitData = m_image.LockBits(new Rectangle(0, 0, m_image.Width, m_image.Height), ImageLockMode.ReadOnly, iFormat);
+                bitData = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, iFormat);
             }
             catch (Exception)
             {
@@ -345,7 +345,7 @@ namespace gfx_convert_library
                         print(String.Format("Convert at ({0};{1})-({2};{3})\n", xTile, yTile, tileWidth, tileHeight));
                         // Rows are Stride bytes apart, which GDI+ pads to whole 4-byte units, so
                         // the row length passed on is the stride counted in pixels.
-                        converTile(pixelData, xTile, yTile, tileWidth, tileHeight, colorBitWidth, (uint)(bitData.Stride * 8 / Image.GetPixelFormatSize(iFormat)), (uint)m_image.Height, iFormat);
+                        converTile(pixelData, xTile, yTile, tileWidth, tileHeight, colorCount, (uint)(bitData.Stride * 8 / Image.GetPixelFormatSize(iFormat)), (uint)image.Height, iFormat);
                     }
                 }
             }
@@ -353,20 +353,20 @@ namespace gfx_convert_library
             {
                 //stop everything and show the error; store must not write the partial data
                 m_printInterface.print("Error: " + e.Message);
-                m_image.UnlockBits(bitData);
+                image.UnlockBits(bitData);
                 throw;
             }
             //die Farbpalette extrahieren
-            m_pal = m_image.Palette.Entries.ToList();
+            m_pal = image.Palette.Entries.ToList();
  
             // Unlocking must follow every read; an exception escaping before this line leaves the
             // bitmap locked.
-            m_image.UnlockBits(bitData);
+            image.UnlockBits(bitData);
         }
-        private int getColorIndex(Bitmap m_image, Color s)
+        private int getColorIndex(Bitmap image, Color s)
         {
             int i = 0;
-            foreach (Color cMap in m_image.Palette.Entries)
+            foreach (Color cMap in image.Palette.Entries)
             {
                 // Returns the first matching palette entry, or -1 if the color is absent.
                 if (s == cMap) return i;

@@ -58,14 +58,14 @@ namespace gfx_convert_library.Store
         }
         internal void Read(out ushort data,int pos)
         {
-            byte lowByte;
-            // pos counts 16-bit words, not bytes. Example: pos 3 reads bytes 6 and 7.
-            Read(out lowByte,pos*2);
-
             byte highByte;
-            Read(out highByte, pos * 2+1);
+            // pos counts 16-bit words, not bytes. Example: pos 3 reads bytes 6 and 7.
+            Read(out highByte,pos*2);
 
-            data = (ushort)((((uint)lowByte) << 8) | highByte);
+            byte lowByte;
+            Read(out lowByte, pos * 2+1);
+
+            data = (ushort)((highByte << 8) | lowByte);
         }
         internal void Read(out uint data,int pos)
         {

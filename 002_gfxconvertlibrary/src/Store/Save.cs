@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using time = System.DateTime;
 using System.IO;
 using gfx_convert_library.Store;
 
@@ -53,12 +52,12 @@ namespace gfx_convert_library.Store
 
             if (writeLength >= 0)
             {
-                byte[] out_trash = new byte[writeLength];
-                for (int a = 0; a < writeLength; a++) out_trash[a] = 0;
+                byte[] outBytes = new byte[writeLength];
+                for (int a = 0; a < writeLength; a++) outBytes[a] = 0;
                 // Only the real data is copied; the rest of the buffer stays zero.
-                datas.Read(out_trash, 0, (int)dataLength);
+                datas.Read(outBytes, 0, (int)dataLength);
 
-                bw.Write(out_trash);
+                bw.Write(outBytes);
             }
 
             //3. Files schliessen
@@ -140,9 +139,9 @@ namespace gfx_convert_library.Store
                 // An empty opcode falls back to "word".
                 if (opcodeName.Length == 0) opcodeName = "word";
 
-                StringBuilder mifData = new StringBuilder();
+                StringBuilder asmData = new StringBuilder();
                 //3. create asm header
-                mifData.Append(String.Format("\t\t; bit width={0} length = {1}\n", dataWidth, writeLength * 8 / dataWidth));
+                asmData.Append(String.Format("\t\t; bit width={0} length = {1}\n", dataWidth, writeLength * 8 / dataWidth));
 
                 if (dataWidth == 8)
                 {
@@ -155,7 +154,7 @@ namespace gfx_convert_library.Store
                         }
                         // Each line holds one value in hex with a $ prefix and its word address in
                         // a trailing comment.
-                        mifData.Append(String.Format("    " + opcodeName + "    ${0:X2}  ;at {1:D8}\n", data,a));
+                        asmData.Append(String.Format("    " + opcodeName + "    ${0:X2}  ;at {1:D8}\n", data,a));
                     }
                 }
                 else if (dataWidth == 16)
@@ -167,7 +166,7 @@ namespace gfx_convert_library.Store
                         {
                             datas.Read(out data, a);
                         }
-                        mifData.Append(String.Format("    " + opcodeName + "    ${0:X4}  ;at {1:D8}\n", data,a));
+                        asmData.Append(String.Format("    " + opcodeName + "    ${0:X4}  ;at {1:D8}\n", data,a));
                     }
                 }
                 else if (dataWidth == 32)
@@ -179,13 +178,13 @@ namespace gfx_convert_library.Store
                         {
                             datas.Read(out data, a);
                         }
-                        mifData.Append(String.Format("    " + opcodeName + "    ${0:X8}  ;at {1:D8}\n", data,a));
+                        asmData.Append(String.Format("    " + opcodeName + "    ${0:X8}  ;at {1:D8}\n", data,a));
                     }
                 }
                 else throw new Exception("unsupported bit witdh");
 
-                string mifFileData = mifData.ToString();
-                foreach (char c in mifFileData) fs.WriteByte(Convert.ToByte(c));
+                string asmFileData = asmData.ToString();
+                foreach (char c in asmFileData) fs.WriteByte(Convert.ToByte(c));
                 fs.Close();
             }
             return true;
@@ -199,9 +198,9 @@ namespace gfx_convert_library.Store
                 long dataLength = datas.Length;
                 long writeLength = (forceLength > dataLength) ? forceLength : dataLength;
 
-                StringBuilder mifData = new StringBuilder();
+                StringBuilder cData = new StringBuilder();
                 //3. create c array header
-                mifData.Append("data = {");
+                cData.Append("data = {");
                 if (dataWidth == 8)
                 {
                     for (int a = 0; a < writeLength; a++)
@@ -213,11 +212,11 @@ namespace gfx_convert_library.Store
                         }
                         
                         // The last element gets no comma so the array closes cleanly.
-                        mifData.Append(String.Format("0x{0:X2}{1}", data,(a!=writeLength-1)? ",":""));
+                        cData.Append(String.Format("0x{0:X2}{1}", data,(a!=writeLength-1)? ",":""));
                         // Newlines go after element 0 and every 1024th element after it, unlike
                         // the 16-bit branch.
                         if (a % 1024 == 0)
-                            mifData.Append("\n");
+                            cData.Append("\n");
                     }
                 }
                 else if (dataWidth == 16)
@@ -231,9 +230,9 @@ namespace gfx_convert_library.Store
                         }
                         // The comma test uses the word count writeLength/2, matching the loop
                         // bound.
-                        mifData.Append(String.Format("0x{0:X4}{1}", data, (a != writeLength /2 -1) ? "," : ""));
+                        cData.Append(String.Format("0x{0:X4}{1}", data, (a != writeLength /2 -1) ? "," : ""));
                         if (a % 1024 == 1023)
-                            mifData.Append("\n");
+                            cData.Append("\n");
                     }
 
                 }
@@ -246,16 +245,16 @@ namespace gfx_convert_library.Store
                         {
                             datas.Read(out data, a);
                         }
-                        mifData.Append(String.Format("0x{0:X8}{1}", data,(a!=writeLength/4-1)?",":""));
+                        cData.Append(String.Format("0x{0:X8}{1}", data,(a!=writeLength/4-1)?",":""));
                         if (a % 1024 == 0)
-                            mifData.Append("\n");
+                            cData.Append("\n");
                     }
                 }
                 else throw new Exception("unsupported bit witdh");
-                mifData.Append("}\n");
+                cData.Append("}\n");
 
-                string mifFileData = mifData.ToString();
-                foreach (char c in mifFileData) fs.WriteByte(Convert.ToByte(c));
+                string cFileData = cData.ToString();
+                foreach (char c in cFileData) fs.WriteByte(Convert.ToByte(c));
                 fs.Close();
             }
             return true;
