@@ -15,7 +15,7 @@ namespace gfx_convert_con {
             string format = "";
             string wFormat = "RAW";
             string opCode = "word";
-            int byteWidth = 32;
+            int bitWidth = 32;
             uint code = 0;
             int forcedLength = 0;
             Outputformats_e outFormat = Outputformats_e.UNKNOWN;
@@ -70,7 +70,7 @@ namespace gfx_convert_con {
                         try {
                             // Convert.ToInt32 throws on non-numeric text or values outside the
                             // Int32 range, and the catch below turns that into an error message.
-                            byteWidth = Convert.ToInt32(args[count + 1]);
+                            bitWidth = Convert.ToInt32(args[count + 1]);
                         } catch (Exception error) {
                             print("error: invalid data width (" + error.Message + ")\n");
                             return;
@@ -257,7 +257,7 @@ namespace gfx_convert_con {
                 // Width, forced length and write mode are all set before convert and store. Width
                 // and forced length are described in the usage text as affecting only ASM, C and
                 // MIF output.
-                converter.setWriteBitWidth(byteWidth);
+                converter.setWriteBitWidth(bitWidth);
                 converter.setWriteForcedLength(forcedLength);
                 converter.setWriteMode(wType);
 
