@@ -16,7 +16,6 @@ namespace ucore_assembler_console
             bool debugLog = false;
             bool waitForKey = false;
             UInt32 fixedStoreSize = 16384;
-            bool setFixedStoreSize = false;
             UInt32 warningLevel = 2;
             bool trace = false;
             bool notFixedStoresize = false;
@@ -197,16 +196,15 @@ namespace ucore_assembler_console
             try
             {
                 // The cast is exact because fileWordCount was always assigned from a UInt32.
-                var result = assembler.storeFile(storeTypes, (uint)fileWordCount);
-                if (!result)
+                if (!assembler.storeFile(storeTypes, (uint)fileWordCount))
                 {
                     print("error: store assembled file(s) fail!\n");
                     return;
                 }
             }
-            catch (Exception err1)
+            catch (Exception error)
             {
-                print("error: store assembled file(s) fail! Reason '" + err1.Message + "'\n");
+                print("error: store assembled file(s) fail! Reason '" + error.Message + "'\n");
                 return;
             }
 
