@@ -12,7 +12,7 @@ namespace ucore_assembler_library
     {
         IPrint m_iprint;
         string m_sourceFileName = "";
-        string m_destFilenName = "";
+        string m_destFileName = "";
         string m_incDir = "";
 
         uint m_pc;
@@ -97,7 +97,7 @@ namespace ucore_assembler_library
 
         public String sourceFileName { get { return m_sourceFileName; } set { m_sourceFileName = value; } }
 
-        public String destFileName { get { return m_destFilenName; } set { m_destFilenName = value; } }
+        public String destFileName { get { return m_destFileName; } set { m_destFileName = value; } }
         #endregion
 
         #region IPrint interface
@@ -119,16 +119,12 @@ namespace ucore_assembler_library
         /// </summary>
         public bool assemble()
         {
-            bool bRet = true;
-
             dprint("assembler: start\n");
 
             m_opcodes = new List<IOpcode<UInt16>>();
             m_labels = new Labels();
 
-            bRet = parse();
-
-            return bRet;
+            return parse();
         }
 
         public bool loadFile()
@@ -164,13 +160,13 @@ namespace ucore_assembler_library
                 switch (mode)
                 {
                     case storeTypes_t.st_mif:
-                        bRet &= new SaveMif().save(m_destFilenName, m_opcodes, ilength);
+                        bRet &= new SaveMif().save(m_destFileName, m_opcodes, ilength);
                         break;
                     case storeTypes_t.st_raw:
-                        bRet &= new SaveRaw(this).save(m_destFilenName, m_opcodes, ilength);
+                        bRet &= new SaveRaw(this).save(m_destFileName, m_opcodes, ilength);
                         break;
                     case storeTypes_t.st_debug:
-                        bRet &= new SaveDebug().save(m_destFilenName, m_opcodes, ilength);
+                        bRet &= new SaveDebug().save(m_destFileName, m_opcodes, ilength);
                         break;
                 }
             }
@@ -252,12 +248,9 @@ namespace ucore_assembler_library
             // convert.
             foreach (KeyValuePair<string, string> pair in macroProcessor.defines)
             {
-                String nam = pair.Key;
-                String val = pair.Value;
-
-                if (val != "")
+                if (pair.Value != "")
                 {
-                    m_labels.insert(nam, (uint)Tools.extractInteger(val));
+                    m_labels.insert(pair.Key, (uint)Tools.extractInteger(pair.Value));
                 }
             }
 

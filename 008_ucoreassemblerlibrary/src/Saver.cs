@@ -159,7 +159,7 @@ namespace ucore_assembler_library
                     else
                     {
                         // Addresses nothing writes to are filled with FFFF.
-                        txt.Append(string.Format("    {0:D8} : {1:X4};-- {2}\n", i, (UInt16)0xffff, "empty"));
+                        txt.Append(string.Format("    {0:D8} : {1:X4};-- {2}\n", i, 0xffff, "empty"));
                     }
                 }
                 txt.Append("END;\n");

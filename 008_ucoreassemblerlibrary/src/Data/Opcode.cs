@@ -51,14 +51,14 @@ namespace ucore_assembler_library.Data
 
 
          // Regex
-        private const String p1 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]*(?<comment>;[^\n]*)?$";
-        private const String p2 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p3 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p4 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p5 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*,[\s]*(?<reg1>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p6 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*,[\s]*(?<imm>[\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p7 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<imm>[\'\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
-        private const String p8 = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<imm>[\'\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_empty = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_reg = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_reg_reg = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_reg_reg_reg = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*,[\s]*(?<reg1>[rR][0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_reg_reg_imm = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<reg2>[rR][0-9]+)[\s]*,[\s]*(?<imm>[\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_reg_imm = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<reg3>[rR][0-9]+)[\s]*,[\s]*(?<imm>[\'\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
+        private const String m_pattern_opcode_imm = @"^(?<label>[A-Za-z]+[A-Za-z0-9_]+)?[\s]+(?<opcode>[A-Za-z_2]+)[\s]+(?<imm>[\'\>\+\-%$A-Za-z0-9]+)[\s]*(?<comment>;[^\n]*)?$";
 
         /// <summary>
         /// Matches label operands with optional shift prefixes in front. Even so, the prefixes are
@@ -1006,16 +1006,17 @@ namespace ucore_assembler_library.Data
             if (m_parsePatterns == null)
             {
                 m_parsePatterns = new List<parsePattern<patternType_t>>();
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p1, RegexOptions.Compiled), patternType_t.pt_empty));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p2, RegexOptions.Compiled), patternType_t.pt_opcode));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p3, RegexOptions.Compiled), patternType_t.pt_opcode_reg));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p4, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p5, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg_reg));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p6, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg_imm));
-                // p7 must come after p6. Otherwise "op r1,r2,5" could not reach the reg/reg/imm
-                // form, since p7 does not allow a comma inside the immediate.
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p7, RegexOptions.Compiled), patternType_t.pt_opcode_reg_imm));
-                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(p8, RegexOptions.Compiled), patternType_t.pt_opcode_imm));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_empty, RegexOptions.Compiled), patternType_t.pt_empty));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode, RegexOptions.Compiled), patternType_t.pt_opcode));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_reg, RegexOptions.Compiled), patternType_t.pt_opcode_reg));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_reg_reg, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_reg_reg_reg, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg_reg));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_reg_reg_imm, RegexOptions.Compiled), patternType_t.pt_opcode_reg_reg_imm));
+                // The reg/imm pattern must come after the reg/reg/imm one. Otherwise "op r1,r2,5"
+                // could not reach the reg/reg/imm form, since reg/imm allows no comma inside the
+                // immediate.
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_reg_imm, RegexOptions.Compiled), patternType_t.pt_opcode_reg_imm));
+                m_parsePatterns.Add(new parsePattern<patternType_t>(new Regex(m_pattern_opcode_imm, RegexOptions.Compiled), patternType_t.pt_opcode_imm));
             }
         }
 
