@@ -313,8 +313,6 @@ class MyParser
     /// <returns>An object for the respective reduction.</returns>
     private object CreateNewObject(Reduction r, LineTextReader reader)
     {
-        object ret = null;
-
         switch ((ProductionIndex)r.Parent.TableIndex())
         {
             case ProductionIndex.Program:
@@ -341,21 +339,18 @@ class MyParser
                 break;
 
              case ProductionIndex.Immidiate_Integer:
-                String im = (string)r.get_Data(0);
-                opcodeInfo.setImmediate(Convert.ToInt64(im),0);
+                opcodeInfo.setImmediate(Convert.ToInt64((string)r.get_Data(0)),0);
                 break;
 
             case ProductionIndex.Immidiate_Hexinteger:
-                String imx = (string)r.get_Data(0);
                 // The first character is dropped as the base prefix before conversion in base 16;
                 // for example a 16-bit hex literal gives 0..0xFFFF.
-                opcodeInfo.setImmediate(Convert.ToInt64(imx.Remove(0,1), 16), 0);
+                opcodeInfo.setImmediate(Convert.ToInt64(((string)r.get_Data(0)).Remove(0,1), 16), 0);
                 break;
 
             case ProductionIndex.Immidiate_Bininteger:
-                String imb = (string)r.get_Data(0);
                 // Same prefix strip for binary literals, converted in base 2.
-                opcodeInfo.setImmediate(Convert.ToInt64(imb.Remove(0, 1), 2), 0);
+                opcodeInfo.setImmediate(Convert.ToInt64(((string)r.get_Data(0)).Remove(0, 1), 2), 0);
                 break;
 
             // Both label-reference forms store the most recent source label together with the
@@ -410,8 +405,7 @@ class MyParser
 
             case ProductionIndex.Operation_Opcodefcbancc_Register_Comma_Comma:
                 // Item 1 of this production holds the register token used as destination.
-                var dest = (string)r.get_Data(1);
-                opcodeInfo.setDestination(true, toRegister(dest));
+                opcodeInfo.setDestination(true, toRegister((string)r.get_Data(1)));
                 // The forms whose names end in "ncc" force condition ever, overriding any
                 // condition parsed earlier.
                 opcodeInfo.setCondition("ev");
@@ -561,8 +555,7 @@ class MyParser
                 // concrete 
 
                  case ProductionIndex.Destination_Register:
-                var destReg = (string)r.get_Data(0);
-                opcodeInfo.setDestination(true, toRegister(destReg));
+                opcodeInfo.setDestination(true, toRegister((string)r.get_Data(0)));
                 break;
 
                  case ProductionIndex.Destination_Hold:
@@ -570,8 +563,7 @@ class MyParser
                 break;
 
                  case ProductionIndex.Sourceb_Register:
-                var sourceBReg = (string)r.get_Data(0);
-                opcodeInfo.setSourceB(true, toRegister(sourceBReg));
+                opcodeInfo.setSourceB(true, toRegister((string)r.get_Data(0)));
                 break;
 
                  case ProductionIndex.Sourceb_Last:
@@ -579,8 +571,7 @@ class MyParser
                 break;
 
                  case ProductionIndex.Sourcea_Register:
-                var sourceAReg = (string)r.get_Data(0);
-                opcodeInfo.setSourceA(true, toRegister(sourceAReg));
+                opcodeInfo.setSourceA(true, toRegister((string)r.get_Data(0)));
                 break;
 
              case ProductionIndex.Sourcea:
@@ -597,7 +588,7 @@ class MyParser
                 break;
         }
 
-        return ret;
+        return null;
     }
 
     /// <summary>

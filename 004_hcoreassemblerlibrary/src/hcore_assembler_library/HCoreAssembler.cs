@@ -56,13 +56,13 @@ namespace hcore_assembler_library
         }
 
         /// <summary>
-        /// Requires Root.Parent to be set; the resulting text is kept in txtParseTree.
+        /// Requires root.Parent to be set; the resulting text is kept in txtParseTree.
         /// </summary>
-        private void DrawReductionTree(Reduction Root)
+        private void DrawReductionTree(Reduction root)
         {
             StringBuilder tree = new StringBuilder();
-            tree.AppendLine("+-" + Root.Parent.Text());
-            DrawReduction(tree, Root, 1);
+            tree.AppendLine("+-" + root.Parent.Text());
+            DrawReduction(tree, root, 1);
             txtParseTree = tree.ToString();
         }
 

@@ -40,7 +40,7 @@ namespace hcore_assembler_library
         {
             get
             {
-                if (m_line >= lines.Count())
+                if (m_line >= lines.Count)
                     return new Line("EOF", "EOF", (uint)m_line);
 
                 return lines[m_line];
@@ -49,14 +49,14 @@ namespace hcore_assembler_library
 
         public override int Read()
         {
-            if (m_line >= lines.Count())
+            if (m_line >= lines.Count)
                 return -1;
 
             Line currentLine = lines[m_line];
 
             // At the end of a line, reading moves on to the next line; a line that is empty still
             // holds the added newline, so this recursion stays shallow.
-            if (m_counter >= currentLine.value.Count())
+            if (m_counter >= currentLine.value.Length)
             {
                 m_counter = 0;
                 m_line++;

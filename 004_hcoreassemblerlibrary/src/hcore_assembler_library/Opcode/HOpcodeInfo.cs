@@ -57,7 +57,7 @@ namespace hcore_assembler_library.Opcode
         public string m_cc = "";
         private string m_opcodeName = "";
 
-        private bool m_immValue = true;
+        private bool m_immIsValue = true;
         private long m_imm = 0;
         private string m_immString = "";
 
@@ -149,10 +149,10 @@ namespace hcore_assembler_library.Opcode
 
         /// <summary>
         /// Selects the numeric form; any label string from an earlier call stays stored but is
-        /// ignored once m_immValue is true.
+        /// ignored once m_immIsValue is true.
         /// </summary>
         public void setImmediate(long imm, int shrCount = 0) {
-            m_immValue = true;
+            m_immIsValue = true;
             m_imm = imm;
             m_immShrCount = shrCount;
         }
@@ -164,12 +164,12 @@ namespace hcore_assembler_library.Opcode
         /// so "label &gt;&gt;" gives 16.
         /// </summary>
         public void setImmediate(string imm,int shrCount = 0) {
-            m_immValue = false;
+            m_immIsValue = false;
             m_immString = imm;
             m_immShrCount = shrCount;
         }
         public bool isImmidiatValue() {
-            return m_immValue;
+            return m_immIsValue;
         }
 
         public Int64 getImmediate() {
@@ -188,7 +188,7 @@ namespace hcore_assembler_library.Opcode
             return string.Format("LABEL = {0} OPCODE = {1} CC = {2} DRR = {3} DR = {4} DBR = {5} DB = {6} DAR = {7} DR = {8} IMV = {9} IMM = {10} IMMSTR = {11} SHRC = {12}"
                 , m_labelName, m_opcodeName, m_condition.ToString(),
                 m_destIsRegister, m_destRegister, m_sourceBIsRegister, m_sourceBRegister, m_sourceAIsRegister, m_sourceARegister,
-                m_immValue, m_imm, m_immString, m_immShrCount );
+                m_immIsValue, m_imm, m_immString, m_immShrCount );
         }
 
     }

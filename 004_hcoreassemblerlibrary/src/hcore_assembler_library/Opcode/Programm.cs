@@ -61,7 +61,7 @@ namespace hcore_assembler_library.Opcode
         /// </summary>
         public List<UInt32> assembleAndGetData() {
 
-            var data1 = new List<UInt32>();
+            var data = new List<UInt32>();
 
             foreach (HOpcode o in m_opcodes)
             {
@@ -70,10 +70,10 @@ namespace hcore_assembler_library.Opcode
                 UInt32 value = o.getData(out isData);
                 if (isData)
                 {
-                    data1.Add(value);
+                    data.Add(value);
                 }
             }
-            return data1;
+            return data;
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace hcore_assembler_library.Opcode
            
             // Only data-producing opcodes are kept so neighbours in the hazard window match the
             // order of words in memory.
-            var data1 = new List<HOpcode>();
+            var dataOpcodes = new List<HOpcode>();
 
             bool isData;
 
@@ -155,12 +155,12 @@ namespace hcore_assembler_library.Opcode
 
                 if (isData)
                 {
-                    data1.Add(o);
+                    dataOpcodes.Add(o);
                 }
             }
 
             // get the amount of opcodes (pipeline only in one subsystem)
-            int size = data1.Count();
+            int size = dataOpcodes.Count;
 
 
             // Check HRAW loop
@@ -168,10 +168,10 @@ namespace hcore_assembler_library.Opcode
             for (int x = 0; x < (size-1); x++) {
 
                 // create four entries
-                HOpcode s1 = data1[x];
-                HOpcode s2 = data1[x + 1];
-                HOpcode s3 = (x + 2 < size) ? data1[x + 2] : null;
-                HOpcode s4 = (x + 3 < size) ? data1[x + 3] : null;
+                HOpcode s1 = dataOpcodes[x];
+                HOpcode s2 = dataOpcodes[x + 1];
+                HOpcode s3 = (x + 2 < size) ? dataOpcodes[x + 2] : null;
+                HOpcode s4 = (x + 3 < size) ? dataOpcodes[x + 3] : null;
 
                 // check RC lock
                 if ((s1.useCAsReg && s1.isRCWE) && !s1.canLockReg)
