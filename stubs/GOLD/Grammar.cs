@@ -1,7 +1,7 @@
 // Stand-in for the GOLD parser engine, which no package registry serves. Written from how
-// 004's myparser.cs and HCoreAssembler.cs call it; only the members they call exist.
-// The grammar is a plain text (see 004's Properties/HCoreGr.txt); LoadTables builds LALR(1)
-// tables from it.
+// hcore_assembler_library's myparser.cs and HCoreAssembler.cs call it; only the members they
+// call exist. The grammar is a plain text (see hcore_assembler_library's
+// Properties/HCoreGr.txt); LoadTables builds LALR(1) tables from it.
 using System;
 using System.Collections.Generic;
 using System.IO;
