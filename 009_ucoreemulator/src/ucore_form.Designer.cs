@@ -55,7 +55,7 @@ namespace ucore_emulator {
 		private long memoryViewSize() {
 			switch (comboBoxMemoryType.SelectedIndex) {
 				case 1: return m_emulator.ucore.ext_bus.sram.size;
-				case 2: return m_emulator.ucore.ext_bus.dsram.size;
+				case 2: return m_emulator.ucore.ext_bus.sdram.size;
 				case 3: return m_emulator.ucore.ext_bus.flash.size;
 				default: return m_emulator.ucore.bus.ucore1MainMemory.size;
 			}
@@ -65,7 +65,7 @@ namespace ucore_emulator {
 			ushort value;
 			switch (comboBoxMemoryType.SelectedIndex) {
 				case 1: m_emulator.ucore.ext_bus.sram.read(adr, out value); return value;
-				case 2: m_emulator.ucore.ext_bus.dsram.read(adr, out value); return value;
+				case 2: m_emulator.ucore.ext_bus.sdram.read(adr, out value); return value;
 				case 3: m_emulator.ucore.ext_bus.flash.read(adr, out value); return value;
 				default: return m_emulator.ucore.bus.ucore1MainMemory.read(adr);
 			}

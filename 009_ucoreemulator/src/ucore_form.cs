@@ -56,19 +56,19 @@ namespace ucore_emulator {
 				}
 				if ((m_emulator.ucore.enableStatistic & 0x1) != 0) {
 					analyse += "\nOpcode usage:\n";
-					var a = analystic.safeOpcodeUsage;
+					var usage = analystic.safeOpcodeUsage;
 					long allOpcodeCount = 0;
 					// Copying into a SortedDictionary makes the total and the lookups below work
 					// on one snapshot.
-					var sortets = new SortedDictionary<opcode_t, long>();
-					foreach (var ucoreOpcode in a) {
-						sortets[ucoreOpcode.Key] = ucoreOpcode.Value;
+					var sorted = new SortedDictionary<opcode_t, long>();
+					foreach (var ucoreOpcode in usage) {
+						sorted[ucoreOpcode.Key] = ucoreOpcode.Value;
 						allOpcodeCount += ucoreOpcode.Value;
 					}
 					// Walks every enum value so that opcodes never executed still appear with a
 					// count of zero.
 					foreach (opcode_t opc in Enum.GetValues(typeof(opcode_t))) {
-						long opCount = sortets.ContainsKey(opc) ? sortets[opc] : 0L;
+						long opCount = sorted.ContainsKey(opc) ? sorted[opc] : 0L;
 						// Guards the percentage against an empty snapshot.
 						float opPercent = allOpcodeCount != 0 ? (opCount * 100.0f / allOpcodeCount) : 0.0f;
 						// Drops the first four characters of each enum name, so every opcode_t
@@ -122,7 +122,7 @@ namespace ucore_emulator {
 			maskedTextBoxMEMSTARTADR.Text = string.Format("{0:X8}", m_emulator.videoComponent.MEM_STARTADR);
 			maskedTextBoxVCOUNT.Text = m_emulator.videoComponent.m_vcount + "";
 			maskedTextBoxVLOADNEXT.Text = m_emulator.videoComponent.VLOADNEXT + "";
-			maskedTextBoxVLOADSTART.Text = m_emulator.videoComponent.VLOADSTARTt + "";
+			maskedTextBoxVLOADSTART.Text = m_emulator.videoComponent.VLOADSTART + "";
 			maskedTextBoxVLOADSTOP.Text = m_emulator.videoComponent.VLOADSTOP + "";
 			maskedTextBoxVSTART.Text = m_emulator.videoComponent.VSTART + "";
 			maskedTextBoxVSTOP.Text = m_emulator.videoComponent.VSTOP + "";
@@ -186,7 +186,7 @@ namespace ucore_emulator {
 			maskedTextBox_exl2d_ymask.Text = string.Format("{0:X4}", m_emulator.ucore.stage_execute.l2d.s0.iymask);
 
 
-			uint s0Pc = m_emulator.ucore.stage_preParefetch.dataOut.debug_pc;
+			uint s0Pc = m_emulator.ucore.stage_prepareFetch.dataOut.debug_pc;
 			uint s1Pc = m_emulator.ucore.stage_fetch.dataOut.debug_pc;
 			uint s2Pc = m_emulator.ucore.stage_decode.dataOut.debug_pc;
 			uint s3Pc = m_emulator.ucore.stage_readReg.dataOut.debug_pc;

@@ -30,25 +30,25 @@ namespace ucore_emulator.Load
             {
 #region 16 Bit Load
                 // The using blocks close the file when a read or a memory write throws.
-                using (System.IO.FileStream fs1 = System.IO.File.OpenRead(filename))
-                using (System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1))
+                using (System.IO.FileStream fs = System.IO.File.OpenRead(filename))
+                using (System.IO.BinaryReader br = new System.IO.BinaryReader(fs))
                 {
                     // The cast to int limits the file size to int.MaxValue bytes.
-                    int fileLength = (int)fs1.Length;
+                    int fileLength = (int)fs.Length;
                     for (uint i = 0; i < fileLength / 2; i++)
                     {
-                        ushort w1 = br1.ReadUInt16();
+                        ushort word = br.ReadUInt16();
                         if (byteSwap)
                         {
                             // Example: the bytes 12 34 read as 0x3412 and become 0x1234.
-                            w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
+                            word = (ushort)((word >> 8) | (word << 8));
                         }
-                        mem.write(i, (ushort)(w1));
+                        mem.write(i, word);
                     }
                     printInterface.print("Load " + (fileLength / 2) + " words (16 Bit)\n");
                     loadLength = (fileLength / 2);
-                    br1.Close();
-                    fs1.Close();
+                    br.Close();
+                    fs.Close();
                 }
 #endregion 16 Bit Load
             }
@@ -71,20 +71,20 @@ namespace ucore_emulator.Load
             {
                 #region 16 Bit Load
                 // The using blocks close the file when a read or a memory write throws.
-                using (System.IO.FileStream fs1 = System.IO.File.OpenRead(filename))
-                using (System.IO.BinaryReader br1 = new System.IO.BinaryReader(fs1))
+                using (System.IO.FileStream fs = System.IO.File.OpenRead(filename))
+                using (System.IO.BinaryReader br = new System.IO.BinaryReader(fs))
                 {
-                    int fileLength = (int)fs1.Length;
+                    int fileLength = (int)fs.Length;
                     for (uint i = 0; i < fileLength / 2; i++)
                     {
-                        ushort w1 = br1.ReadUInt16();
-                        w1 = (ushort)((w1 >> 8) | ((w1 << 8)));
-                        mem.write((uint)(i + addressOffset), (ushort)(w1));
+                        ushort word = br.ReadUInt16();
+                        word = (ushort)((word >> 8) | (word << 8));
+                        mem.write(i + addressOffset, word);
                     }
                     printInterface.print("Load " + (fileLength / 2) + " words (16 Bit) into external device\n");
                     loadLength = (fileLength / 2);
-                    br1.Close();
-                    fs1.Close();
+                    br.Close();
+                    fs.Close();
                 }
                 #endregion 16 Bit Load
             }

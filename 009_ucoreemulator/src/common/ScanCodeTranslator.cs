@@ -34,7 +34,7 @@ namespace ucore_emulator.common
 
         public bool hasData
         {
-            get { return m_codes.Count == 0 ? false : true; }
+            get { return m_codes.Count != 0; }
         }
 
         /// <summary>
@@ -199,15 +199,15 @@ namespace ucore_emulator.common
                 // list, the same as any key with no case.
                 case Keys.LineFeed:
                 case Keys.Clear:
-                case Keys.LButton | Keys.RButton | Keys.Back:
-                case Keys.RButton | Keys.MButton | Keys.Back:
-                case Keys.LButton | Keys.RButton | Keys.MButton | Keys.Back:
+                case (Keys)0x0B:
+                case (Keys)0x0E:
+                case (Keys)0x0F:
                 case Keys.KanaMode:
-                case Keys.RButton | Keys.MButton | Keys.ShiftKey:
+                case (Keys)0x16:
                 case Keys.JunjaMode:
                 case Keys.FinalMode:
                 case Keys.HanjaMode:
-                case Keys.RButton | Keys.Back | Keys.ShiftKey:
+                case (Keys)0x1A:
                 case Keys.IMEConvert:
                 case Keys.IMENonconvert:
                 case Keys.IMEAccept:
@@ -216,17 +216,17 @@ namespace ucore_emulator.common
                 case Keys.Print:
                 case Keys.Execute:
                 case Keys.Help:
-                case Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space:
-                case Keys.LButton | Keys.RButton | Keys.Back | Keys.ShiftKey | Keys.Space:
-                case Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space:
-                case Keys.LButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space:
-                case Keys.RButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space:
-                case Keys.LButton | Keys.RButton | Keys.MButton | Keys.Back | Keys.ShiftKey | Keys.Space:
+                case (Keys)0x3A:
+                case (Keys)0x3B:
+                case (Keys)0x3C:
+                case (Keys)0x3D:
+                case (Keys)0x3E:
+                case (Keys)0x3F:
                 case Keys.Control:
                 case Keys.LWin:
                 case Keys.RWin:
                 case Keys.Apps:
-                case Keys.IMEAccept | Keys.B:
+                case (Keys)0x5E:
                 case Keys.Sleep:
                 case Keys.Separator:
                 case Keys.F13:
@@ -241,14 +241,14 @@ namespace ucore_emulator.common
                 case Keys.F22:
                 case Keys.F23:
                 case Keys.F24:
-                case Keys.Back | Keys.F17:
-                case Keys.LButton | Keys.Back | Keys.F17:
-                case Keys.RButton | Keys.Back | Keys.F17:
-                case Keys.LButton | Keys.RButton | Keys.Back | Keys.F17:
-                case Keys.MButton | Keys.Back | Keys.F17:
-                case Keys.LButton | Keys.MButton | Keys.Back | Keys.F17:
-                case Keys.RButton | Keys.MButton | Keys.Back | Keys.F17:
-                case Keys.LButton | Keys.RButton | Keys.MButton | Keys.Back | Keys.F17:
+                case (Keys)0x88:
+                case (Keys)0x89:
+                case (Keys)0x8A:
+                case (Keys)0x8B:
+                case (Keys)0x8C:
+                case (Keys)0x8D:
+                case (Keys)0x8E:
+                case (Keys)0x8F:
 
                 // Oemplus and OemPipe also produce nothing, so those PC keys have no effect on the
                 // emulated machine.

@@ -32,7 +32,7 @@ namespace ucore_emulator.core
     /// </summary>
     public class emulator : xcore_tools.IPrint
     {
-        private const uint m_runtDebugGUIRate = 250;
+        private const uint m_runDebugGUIRate = 250;
         private const uint m_defaultDebugGUIRate = 2000;
 
         public hcore_ctrl hcore_ctrl
@@ -57,7 +57,6 @@ namespace ucore_emulator.core
             }
             set
             {
-                uint n = value;
                 print("stop Emulator ... WAIT ...\n");
                 try
                 {
@@ -74,8 +73,8 @@ namespace ucore_emulator.core
                 {
                     if (t != null && t.IsAlive) t.Join();
                 }
-                print("make " + n +" HCores\n");
-                m_hcoreCount = n;
+                print("make " + value +" HCores\n");
+                m_hcoreCount = value;
                 this.initHCores();             
             }
         }
@@ -442,7 +441,7 @@ namespace ucore_emulator.core
         /// </summary>
         private void videoMainFunction(object unused)
         {
-            string s1 = "";
+            string message = "";
             try
             {
                 long count = 0;
@@ -454,22 +453,22 @@ namespace ucore_emulator.core
                         break;
                     }
                     count++;
-                    this.m_videoComponent.step2();
+                    this.m_videoComponent.renderFrame();
                 }
             }
             catch (Exception e)
             {
-                s1 = e.Message;
+                message = e.Message;
             }
-            if (s1.Length == 0)
+            if (message.Length == 0)
             {
-                s1 = string.Format("Video stop at V/H {0}/{1}\n", this.m_videoComponent.vcount, this.m_videoComponent.hcount);
+                message = string.Format("Video stop at V/H {0}/{1}\n", this.m_videoComponent.vcount, this.m_videoComponent.hcount);
             }
             else
             {
-                s1 = string.Format("Video stop at V/H {0}/{1} at error '{2}'\n", this.m_videoComponent.vcount, this.m_videoComponent.hcount, s1);
+                message = string.Format("Video stop at V/H {0}/{1} at error '{2}'\n", this.m_videoComponent.vcount, this.m_videoComponent.hcount, message);
             }
-            print(s1);
+            print(message);
         }
 
         /// <summary>
@@ -478,10 +477,10 @@ namespace ucore_emulator.core
         /// </summary>
         private void ucore1MainFunction(object unused)
         {
-            this.m_ucoreFormUpdateTimer.Change(0, emulator.m_runtDebugGUIRate);
+            this.m_ucoreFormUpdateTimer.Change(0, emulator.m_runDebugGUIRate);
 
             long count = 0;
-            string s1 = "";
+            string message = "";
             try
             {
                 while (!this.m_stop)
@@ -509,17 +508,17 @@ namespace ucore_emulator.core
             }
             catch (Exception e)
             {
-                s1 = e.Message;
+                message = e.Message;
             }
-            if (s1.Length == 0)
+            if (message.Length == 0)
             {
-                s1 = string.Format("UCore stop (pc = ${0:X4})" + "\n", this.m_ucore.stage_execute.m_pc);
+                message = string.Format("UCore stop (pc = ${0:X4})" + "\n", this.m_ucore.stage_execute.m_pc);
             }
             else
             {
-                s1 = string.Format("UCore stop (pc = ${0:X4})" + " at error '{1}'\n", this.m_ucore.stage_execute.m_pc, s1);
+                message = string.Format("UCore stop (pc = ${0:X4})" + " at error '{1}'\n", this.m_ucore.stage_execute.m_pc, message);
             }
-            print(s1);
+            print(message);
             this.m_ucoreFormUpdateTimer.Change(0, emulator.m_defaultDebugGUIRate);
         }
         /// <summary>
@@ -530,7 +529,7 @@ namespace ucore_emulator.core
         {
             var p = (HCoreThreadParameter)parameter;
             long count = 0;
-            string s1 = "";
+            string message = "";
             try
             {
                 while (!this.m_stop)
@@ -558,28 +557,28 @@ namespace ucore_emulator.core
             }
             catch (Exception e)
             {
-                s1 = e.Message;
+                message = e.Message;
             }
-            if (s1.Length == 0)
+            if (message.Length == 0)
             {
-                s1 = "";
+                message = "";
                 for (uint i = p.start; i <= p.stop; i++)
                 {
                     var h = m_hcores[i];
-                    s1 += string.Format("HCores (" + i + ") stop at (pc = ${0:X8})" + "\n", h.s5_next.pc_out);
+                    message += string.Format("HCores (" + i + ") stop at (pc = ${0:X8})" + "\n", h.s5_next.pc_out);
                 }
             }
             else
             {
-                var  t = s1;
-                s1 = "";
+                var error = message;
+                message = "";
                 for (uint i = p.start; i <= p.stop; i++)
                 {
                     var h = m_hcores[i];
-                    s1 += string.Format("HCores (" + i + ") stop at (pc = ${0:X8}) at error '{1}'\n", h.s5_next.pc_out, t);
+                    message += string.Format("HCores (" + i + ") stop at (pc = ${0:X8}) at error '{1}'\n", h.s5_next.pc_out, error);
                 }
             }
-            print(s1);
+            print(message);
         }
         #endregion main function
 

@@ -25,7 +25,7 @@ namespace ucore_emulator.core.components
 
          extMemory.SDRAM m_sdram;
         
-        public extMemory.SDRAM dsram
+        public extMemory.SDRAM sdram
         {
             get { return m_sdram; }
         }

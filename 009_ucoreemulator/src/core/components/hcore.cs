@@ -234,7 +234,7 @@ namespace ucore_emulator.core.components
             uint opcodetrace;
             // The opcode is always read from SDRAM at debug_pc through the word index, whatever
             // region the pc belongs to.
-            m_bus.dsram.read(s4_current.debug_pc, out opcodetrace);
+            m_bus.sdram.read(s4_current.debug_pc, out opcodetrace);
             hcore_assembler_library.Opcode.HOpcode op = new hcore_assembler_library.Opcode.HOpcode();
             op.decode(opcodetrace);
 

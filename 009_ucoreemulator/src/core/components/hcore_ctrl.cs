@@ -46,7 +46,7 @@ namespace ucore_emulator.core.components
             // reset. Every other selector queues a message for that core.
             if (ctrl.hcore_sel == 0xFF)
             {
-                m_hcores_reset = (((ctrl.data & 0x01) == 0) ? false : true);
+                m_hcores_reset = (ctrl.data & 0x01) != 0;
             }
             else
             {

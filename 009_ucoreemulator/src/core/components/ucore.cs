@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using ucore_emulator.core.components.stages;
 using ucore_emulator.core.components.memory;
 using ucore_emulator.core.components.memory.ctrl;
@@ -50,7 +49,7 @@ namespace ucore_emulator.core.components
             m_irq = iirq;
         }
 
-        public stages.s0_prepareFetch stage_preParefetch { get { return s0; } }
+        public stages.s0_prepareFetch stage_prepareFetch { get { return s0; } }
         public stages.s1_fetch stage_fetch { get { return s1; } }
         public stages.s2_decode stage_decode { get { return s2; } }
         public stages.s3_readReg stage_readReg { get { return s3; } }
@@ -142,7 +141,7 @@ namespace ucore_emulator.core.components
                     "Dump: pc:{22:X4} pc_st:{23:X4} r0:{0:X4} r1:{1:X4} r2:{2:X4} r3:{3:X4} r4:{4:X4} r5:{5:X4} r6:{6:X4} r7:{7:X4} sp:{8:X4} esasdr:{9:X8}={10:X4} t:{11} i:{12} LoadQueueCnt:{13}    L2D U:{14:X8} V:{15:X8} DU:{16:X8} DV:{17:X8} XMSK:{18:X4} YMSK:{19:X4} WIDTH:{20:X4} SADR:{21:X4} IRQMEMORY:{24:X4} IRQCURRENT:{25:X4} IRQMSK:{26:X4}", 
                     m_regs[0], m_regs[1], m_regs[2], m_regs[3], m_regs[4], m_regs[5], m_regs[6], m_regs[7],
                     s4.m_sp, s4.m_espage, storeData, s4.m_t ? 1 : 0, s4.m_i ? 1 : 0,
-                    s4.m_extLoadQueue.Count(),
+                    s4.m_extLoadQueue.Count,
                     s4.l2d.s0.iu, s4.l2d.s0.iv, s4.l2d.s0.idu, s4.l2d.s0.idv, s4.l2d.s0.ixmask, s4.l2d.s0.iymask,
                     s4.l2d.s0.ixwidth, s4.l2d.s0.isadr, s4.m_pc,
                     s4.m_stored_pc,
@@ -169,17 +168,17 @@ namespace ucore_emulator.core.components
                 if (op == opcode_t.ope_brtc || op == opcode_t.ope_br || 
                     op == opcode_t.ope_brts || op == opcode_t.ope_jmpts || op == opcode_t.ope_jmptc || op == opcode_t.ope_jmpi)
                 {
-                    long tmpLong = (long)m_cycleCount;
+                    long delta = (long)m_cycleCount;
                     // On the first branch, lastBranchCycle is 0 and the delta is cycle - (cycle+4)
                     // = -4. After taking the absolute value below, 4 is recorded. A branch at
                     // cycle 0 also leaves lastBranchCycle at 0, so the next branch is treated as a
                     // first one.
-                    tmpLong -= m_analystic.lastBranchCycle == 0 ? (long)(m_cycleCount + 4) : (long)m_analystic.lastBranchCycle;
-                    UInt64 tmpVar = tmpLong < 0 ? (UInt64)(-tmpLong) : (UInt64)tmpLong;
+                    delta -= m_analystic.lastBranchCycle == 0 ? (long)(m_cycleCount + 4) : (long)m_analystic.lastBranchCycle;
+                    UInt64 branchDelay = delta < 0 ? (UInt64)(-delta) : (UInt64)delta;
                     m_analystic.branchCount ++;
-                    m_analystic.aprBranchDelay += tmpVar;
-                    m_analystic.minBranchDelay = Math.Min(tmpVar, m_analystic.minBranchDelay);
-                    m_analystic.maxBranchDelay = Math.Max(tmpVar, m_analystic.maxBranchDelay);
+                    m_analystic.aprBranchDelay += branchDelay;
+                    m_analystic.minBranchDelay = Math.Min(branchDelay, m_analystic.minBranchDelay);
+                    m_analystic.maxBranchDelay = Math.Max(branchDelay, m_analystic.maxBranchDelay);
                     m_analystic.lastBranchCycle = m_cycleCount;
                 }
                 // update analystic

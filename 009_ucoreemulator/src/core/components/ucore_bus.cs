@@ -36,9 +36,9 @@ namespace ucore_emulator.core.components
             m_ctrlMem.setUCore(iucore);
         }
 
-        public void setHCores(hcore[] m_hcores)
+        public void setHCores(hcore[] hcores)
         {
-            m_ctrlMem.setHCores(m_hcores);
+            m_ctrlMem.setHCores(hcores);
         }
 
         public int size

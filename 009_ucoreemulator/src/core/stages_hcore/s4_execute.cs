@@ -619,7 +619,7 @@ namespace ucore_emulator.core.stages_hcore
                         else if (q.code == ooMemoryCodes.oomc_ldws)
                         {
                             // Sign-extends the 16-bit value. Example: 0x8001 becomes 0xFFFF8001.
-                            int t2 = (int)y;
+                            int t2 = y;
                             t2=t2<<16;
                             t2 = t2 >> 16;
                             t1.data = (uint)t2;

@@ -131,18 +131,18 @@ namespace ucore_emulator.core.components.memory
                 case 0x9:  m_irq_memory = value; break;
                 // The low half is only latched here. It reaches the timer when the high half is
                 // written to 0xb, so write 0xa first and then 0xb.
-                case 0xa:  m_timer1_tmp = value; break;
+                case 0xa:  m_timer1_lowCount = value; break;
                 case 0xb:  m_timer1.setHighCount(value);
-                          m_timer1.setLowCount(m_timer1_tmp); break;
+                          m_timer1.setLowCount(m_timer1_lowCount); break;
                 case 0xc:  m_timer1.setTimerStart(((value >> 0) & 1) != 0);
                           m_timer1.setTimerStop(((value >> 1) & 1) != 0);
                            m_timer1.setTimerAutoReload(((value >> 2) & 1) != 0);
                            // Bit 3 snapshots the running count. Reads of 0xa and 0xb return this
                            // snapshot, not the live count.
                            if (((value >> 3) & 1)  != 0) m_timer1_stored_value = m_timer1.last_count;  break;
-                case 0xd:  m_timer2_tmp = value; break;
+                case 0xd:  m_timer2_lowCount = value; break;
                 case 0xe:  m_timer2.setHighCount(value);
-                           m_timer2.setLowCount(m_timer2_tmp); break;
+                           m_timer2.setLowCount(m_timer2_lowCount); break;
                 case 0xf:  m_timer2.setTimerStart(((value >> 0) & 1) != 0);
                            m_timer2.setTimerStop(((value >> 1) & 1) != 0);
                            m_timer2.setTimerAutoReload(((value >> 2) & 1) != 0);
@@ -168,7 +168,7 @@ namespace ucore_emulator.core.components.memory
                 case 0x1e: m_video.PVCOUNT = (UInt16)(value & 0x7ff); break;
                 case 0x20: m_video.HLOADSTART = value; break;
                 case 0x21: m_video.HLOADSTOP = value; break;
-                case 0x22: m_video.VLOADSTARTt = value; break;
+                case 0x22: m_video.VLOADSTART = value; break;
                 case 0x23: m_video.VLOADSTOP = value; break;
                 case 0x24: m_video.VLOADNEXT = value; break;
                 // Start address, line offset and mode are staged here. They are applied together
@@ -218,13 +218,13 @@ namespace ucore_emulator.core.components.memory
                 // I2C UART FIFOs
                 case 0x32:
                     // Port A only prints the requested bits. Its FIFO is not touched.
-                    String m_message = "";
+                    String message = "";
                     if (((value >> 8) & 1) != 0) // clear receiver FIFO of port A
-                        m_message += " ADA" + ((value >> 0) & 1);
+                        message += " ADA" + ((value >> 0) & 1);
                     if (((value >> 9) & 1) != 0)  // clear transmitter FIFO of port A
-                        m_message += " ACA" + ((value >> 1) & 1);
-                    if(m_message!="")
-                        print(m_message + "\n");
+                        message += " ACA" + ((value >> 1) & 1);
+                    if(message!="")
+                        print(message + "\n");
                     break;
 
                 // Port B is written only when bit 8 or bit 9 is set. It is passed bit 1 and bit 0
@@ -324,8 +324,8 @@ namespace ucore_emulator.core.components.memory
         }
         private Boolean m_keyBoardSwitchToLedSet = false;
         
-        private UInt16 m_timer1_tmp = 0;//   0x010a  | R/W |
-        private UInt16 m_timer2_tmp = 0;//   0x010d  | R/W |
+        private UInt16 m_timer1_lowCount = 0;//   0x010a  | R/W |
+        private UInt16 m_timer2_lowCount = 0;//   0x010d  | R/W |
 
         private uint m_timer1_stored_value = 0;
         private uint m_timer2_stored_value = 0;

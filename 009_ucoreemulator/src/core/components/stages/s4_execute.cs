@@ -210,19 +210,19 @@ namespace ucore_emulator.core.components.stages
 			case opcode_t.ope_muls:     
                 int bb = (short)din.reg_data_b;
                 int aa = (short)din.reg_data_a;
-                int res3 = bb * aa;
-                dout.alu_data_c = (ushort)res3;
+                int mulsres = bb * aa;
+                dout.alu_data_c = (ushort)mulsres;
                 // The shift is arithmetic, so a negative product gives a sign-extended high word:
                 // -2 * 3 = -6 gives 0xFFFA low and 0xFFFF high.
-                m_mulHigh = (ushort)((res3 >> 16)); 
+                m_mulHigh = (ushort)((mulsres >> 16)); 
                 break;
 
 			case opcode_t.ope_mults:    
                 if(m_t) 
                 {
-                    uint mulres2 = (uint)din.reg_data_b * (uint)din.reg_data_a;
-                    dout.alu_data_c = (ushort)mulres2;
-                    m_mulHigh = (ushort)((mulres2 >> 16)); 
+                    uint multsres = (uint)din.reg_data_b * (uint)din.reg_data_a;
+                    dout.alu_data_c = (ushort)multsres;
+                    m_mulHigh = (ushort)((multsres >> 16)); 
                 }
                 else { dout.alu_data_c = din.reg_data_b; } 
                 break;

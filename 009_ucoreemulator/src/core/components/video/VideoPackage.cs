@@ -71,7 +71,7 @@ namespace ucore_emulator.core.components.video
 
 
     /// <summary>
-    /// Timing counters advanced by step() and a frame renderer, step2(), that reads pixels from the
+    /// Timing counters advanced by step() and a frame renderer, renderFrame(), that reads pixels from the
     /// external bus into a flat buffer.
     /// </summary>
     public class VideoComponent : IClocked
@@ -92,7 +92,7 @@ namespace ucore_emulator.core.components.video
         public int VTOTAL = videoPackage.VTOTAL_default;
         public int HLOADSTART = videoPackage.HLOADSTART_default;
         public int HLOADSTOP = videoPackage.HLOADSTOP_default;
-        public int VLOADSTARTt = videoPackage.VLOADSTART_default;
+        public int VLOADSTART = videoPackage.VLOADSTART_default;
         public int VLOADSTOP = videoPackage.VLOADSTOP_default;
         public int VLOADNEXT = videoPackage.VLOADNEXT_default;
 
@@ -170,7 +170,7 @@ namespace ucore_emulator.core.components.video
         /// Renders a whole frame at once and then raises verticalBlank, whether or not video is
         /// enabled.
         /// </summary>
-        public void step2()
+        public void renderFrame()
         {
 
             uint adru = 0;
@@ -268,14 +268,14 @@ namespace ucore_emulator.core.components.video
             
         }
 
-        ushort m_pcvount = 0;
+        ushort m_pvcount = 0;
         /// <summary>
         /// Setting a new compare line re-arms the hit flag so it can fire again.
         /// </summary>
         public ushort PVCOUNT
         {
-            set { m_pcvount = value; pvcountHit = false; }
-            get { return m_pcvount; }
+            set { m_pvcount = value; pvcountHit = false; }
+            get { return m_pvcount; }
         }
 
         /// <summary>
@@ -302,7 +302,7 @@ namespace ucore_emulator.core.components.video
                 }
 
                 // The hit flag latches and stays set until PVCOUNT is written again.
-                if (!pvcountHit && m_pcvount == m_vcount)
+                if (!pvcountHit && m_pvcount == m_vcount)
                 {
                     pvcountHit = true;
                 }
@@ -312,7 +312,7 @@ namespace ucore_emulator.core.components.video
         }
 
         /// <summary>
-        /// Returns the live array, not a copy; it changes as soon as step2 runs again.
+        /// Returns the live array, not a copy; it changes as soon as renderFrame runs again.
         /// </summary>
         internal uint[] getScreenBuffer()
         {

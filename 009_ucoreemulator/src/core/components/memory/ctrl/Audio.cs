@@ -96,7 +96,7 @@ namespace ucore_emulator.core.components.memory.ctrl
 
         public int audioMask
         {
-            get { return (int)Math.Log((double)(m_audioOutMask + 1), 2); }
+            get { return (int)Math.Log(m_audioOutMask + 1, 2); }
             set { 
                 // Accepts exponents 3 to 16. For example, 8 gives a mask of 255 and a 256-sample
                 // window. Other values are ignored without error.
