@@ -1,6 +1,6 @@
-/* Stand-in for the Windows sound device (winmm.dll), built by 009's project as libwinmm.so
- * beside the emulator. NAudio's WaveOut calls these waveOut* functions; each one accepts and
- * succeeds (MMSYSERR_NOERROR), so the emulator's audio runs with no sound device. */
+/* Stand-in for the Windows sound device (winmm.dll), built by ucore_emulator's project as
+ * libwinmm.so beside the emulator. NAudio's WaveOut calls these waveOut* functions; each one
+ * accepts and succeeds (MMSYSERR_NOERROR), so the emulator's audio runs with no sound device. */
 #include <stdint.h>
 
 int waveOutGetNumDevs(void) { return 1; }
