@@ -156,7 +156,7 @@ namespace ucore_emulator.core.components.extMemory
                 case 0x10:
                     {
                         // enable read burst
-                        m_enableReadBurst = (((value & 0x2) != 0) ? true : false);
+                        m_enableReadBurst = (value & 0x2) != 0;
                         // Only bit 1 enables the burst; other bits of this register are ignored.
                         break;
                     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using ucore_emulator.core.components.stages.execute_extensions;
 using xcore_tools.Common;
 using xcore_tools;
@@ -397,7 +396,7 @@ namespace ucore_emulator.core.components.stages
 
 			// other instruction
 			case opcode_t.ope_push:
-				dout.mem_data = (ushort)(din.reg_data_b);
+				dout.mem_data = din.reg_data_b;
                 // Pre-decrement: m_sp always points at the last value pushed.
                 m_sp -= 1;
 				dout.mem_address = m_sp;
@@ -464,7 +463,7 @@ namespace ucore_emulator.core.components.stages
 			case opcode_t.ope_setssr:
 				switch(din.reg_data_a & 0x7) // reg address
 				{
-					case 0: m_i = (((din.reg_data_b & 1) == 1)? 1 : 0) != 0; break;
+					case 0: m_i = (din.reg_data_b & 1) == 1; break;
 					case 1: m_stored_pc = din.reg_data_b; break;
 					case 2: m_irq_start_vector = din.reg_data_b; break;
 					case 3: m_emulatorSpecialSelect = din.reg_data_b; break;
@@ -508,7 +507,7 @@ namespace ucore_emulator.core.components.stages
                 m_espage = (m_espage & 0xffff0000) | din.mem_q;
                 break;
             case opcode_t.ope_epopsadrh:
-                m_espage = (m_espage & 0x0000ffff) | (uint)((uint)din.mem_q << 16);
+                m_espage = (m_espage & 0x0000ffff) | (uint)din.mem_q << 16;
                 break;
 
             case opcode_t.ope_est:
@@ -595,8 +594,8 @@ namespace ucore_emulator.core.components.stages
             case opcode_t.ope_udivsdv:  udiv_divisor = din.reg_data_a; break;
 
             // Only the upper half is replaced, so the low half can be set before or after this.
-            case opcode_t.ope_udivsddh: udiv_divident = (UInt32)((UInt32)din.reg_data_a << 16) | (udiv_divident & 0xffff); break;
-            case opcode_t.ope_udivsdvh: udiv_divisor = (UInt32)((UInt32)din.reg_data_a << 16) | (udiv_divisor & 0xffff); break;
+            case opcode_t.ope_udivsddh: udiv_divident = (UInt32)din.reg_data_a << 16 | (udiv_divident & 0xffff); break;
+            case opcode_t.ope_udivsdvh: udiv_divisor = (UInt32)din.reg_data_a << 16 | (udiv_divisor & 0xffff); break;
 
             case opcode_t.ope_udivstep:
             {
@@ -687,9 +686,9 @@ namespace ucore_emulator.core.components.stages
 
                         // A pending external load would be fetched by the handler's ope_eld, not
                         // by the interrupted code.
-                        if (m_runtimeCheck && System.Linq.Enumerable.Count(m_extLoadQueue) > 0)
+                        if (m_runtimeCheck && m_extLoadQueue.Count > 0)
                         {
-                            print(String.Format("Critical runtime warning at pc ${0:X4}! Loadqueue count is {1} (>0) at current take interrupt! So every erqld.. to eld will have instable data!\n", m_pc, System.Linq.Enumerable.Count(m_extLoadQueue)));
+                            print(String.Format("Critical runtime warning at pc ${0:X4}! Loadqueue count is {1} (>0) at current take interrupt! So every erqld.. to eld will have instable data!\n", m_pc, m_extLoadQueue.Count));
                         }
 
 						m_stored_pc = jumpto;
