@@ -91,8 +91,8 @@ namespace ucore_emulator.core.stages_hcore
         }
 
         /// <summary>
-        /// This may be called from the uctrl side, so it takes the lock. uctrlRecive dequeues on
-        /// the core side without taking it.
+        /// This may be called from the uctrl side, so it takes the lock that uctrlRecive also
+        /// takes to dequeue on the core side.
         /// </summary>
         public void pushFifoFromUctrl(ooFromUctrl from)
         {
