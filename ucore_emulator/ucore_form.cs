@@ -52,7 +52,7 @@ namespace ucore_emulator {
 					// MHz. E.g. 50e6 over 25 cycles shows 2.0000MHz.
 					double maxFreq = m_emulator.ucore.frequency / analystic.maxBranchDelay;
 					analyse += string.Format("Branch difference min {0} max {1} apr {2} cycles (min irq frequency {3:F4}MHz) \n",
-						analystic.minBranchDelay, analystic.maxBranchDelay, ((double)analystic.aprBranchDelay) / ((double)analystic.branchCount), maxFreq / 1e6);
+						analystic.minBranchDelay, analystic.maxBranchDelay, (double)analystic.aprBranchDelay / analystic.branchCount, maxFreq / 1e6);
 				}
 				if ((m_emulator.ucore.enableStatistic & 0x1) != 0) {
 					analyse += "\nOpcode usage:\n";
@@ -186,12 +186,7 @@ namespace ucore_emulator {
 			maskedTextBox_exl2d_ymask.Text = string.Format("{0:X4}", m_emulator.ucore.stage_execute.l2d.s0.iymask);
 
 
-			uint s0Pc = m_emulator.ucore.stage_prepareFetch.dataOut.debug_pc;
-			uint s1Pc = m_emulator.ucore.stage_fetch.dataOut.debug_pc;
-			uint s2Pc = m_emulator.ucore.stage_decode.dataOut.debug_pc;
-			uint s3Pc = m_emulator.ucore.stage_readReg.dataOut.debug_pc;
 			uint s4Pc = m_emulator.ucore.stage_execute.dataOut.debug_pc;
-			uint s5Pc = m_emulator.ucore.stage_writeReg.dataOut.debug_pc;
 			int i, iMax;
 			// Only rows currently on screen are rewritten, so the cost depends on the visible
 			// rows, not on the listing length.
@@ -326,19 +321,11 @@ namespace ucore_emulator {
 		}
 
 		private void pictureBoxDACLeft_Paint(object sender, PaintEventArgs e) {
-			Graphics g = e.Graphics;
-			int width = pictureBoxDACLeft.Width;
-			int height = pictureBoxDACLeft.Height;
-			int channel = 0;
-			drawDacWave(g, width, height, channel);
+			drawDacWave(e.Graphics, pictureBoxDACLeft.Width, pictureBoxDACLeft.Height, 0);
 		}
 
 		private void pictureBoxDacRight_Paint(object sender, PaintEventArgs e) {
-			Graphics g = e.Graphics;
-			int width = pictureBoxDACRight.Width;
-			int height = pictureBoxDACRight.Height;
-			int channel = 1;
-			drawDacWave(g, width, height, channel);
+			drawDacWave(e.Graphics, pictureBoxDACRight.Width, pictureBoxDACRight.Height, 1);
 		}
 
 		/// <summary>
@@ -360,7 +347,7 @@ namespace ucore_emulator {
 				int da = audio[channel, (int)(x * outFactor)];
 				// Zero sits on the vertical centre and positive samples go upward. E.g. height 200
 				// and sample 0x400000 give y = 100 - 50 = 50.
-				double ypos = (height / 2.0) - ((double)(da)) * uiFactor;
+				double ypos = (height / 2.0) - da * uiFactor;
 				points[x] = new Point(x, (int)ypos);
 			}
 			using (Pen pen = new Pen(Color.Yellow))
