@@ -173,10 +173,10 @@ namespace ucore_emulator.core.components.memory.ctrl
                     UInt64 fifoEntry = m_dacFifo.Dequeue();
 
                     // extract left (bits 63..40) and right (bits 39..16) data (max 23bit)
-                    UInt32 highData = (UInt32)extr(fifoEntry, 63, 40);
-                    UInt32 lowData = (UInt32)extr(fifoEntry, 39, 16);
-                    Int32 signedHighData = exts(highData, 23);
-                    Int32 signedLowData =  exts(lowData, 23);
+                    UInt32 leftData = (UInt32)extr(fifoEntry, 63, 40);
+                    UInt32 rightData = (UInt32)extr(fifoEntry, 39, 16);
+                    Int32 signedLeftData = exts(leftData, 23);
+                    Int32 signedRightData =  exts(rightData, 23);
 
                     // disable audio when first bit is zero
                     UInt64 command = extr(fifoEntry, 15, 8);
@@ -188,9 +188,9 @@ namespace ucore_emulator.core.components.memory.ctrl
                     if (m_dacEnabled)
                     {
                         if (enableRealAudio)
-                            m_audioRaw.pushLRData(signedHighData, signedLowData);
-                        m_audioOut[0, m_audioOutCount] = signedHighData;
-                        m_audioOut[1, m_audioOutCount] = signedLowData;
+                            m_audioRaw.pushLRData(signedLeftData, signedRightData);
+                        m_audioOut[0, m_audioOutCount] = signedLeftData;
+                        m_audioOut[1, m_audioOutCount] = signedRightData;
                         m_audioOutCount++;
                         // Wraps the ring index. If the mask shrinks below the current index, the
                         // index wraps down on the next sample.
@@ -266,7 +266,6 @@ namespace ucore_emulator.core.components.memory.ctrl
         float left = 0;
         public override int Read(float[] buffer, int offset, int sampleCount)
         {
-            Int32 sampleRate = WaveFormat.SampleRate;
             // Steps by 2 because the buffer is interleaved stereo. An odd sampleCount would write
             // one slot past the requested range.
             for (int n = 0; n < sampleCount; n += 2)

@@ -43,7 +43,7 @@ namespace ucore_emulator.core.components.memory.ctrl
         {
             // Only the low 19 switch bits are visible to the reader, even though set_sw accepts a
             // full 32-bit word.
-            sw = (uint)(m_sw & 0x7ffff); // 19 bit mask
+            sw = m_sw & 0x7ffff; // 19 bit mask
         }
 
         public void set_sw(uint sw)
@@ -54,8 +54,8 @@ namespace ucore_emulator.core.components.memory.ctrl
         {
             // sw must lie in 0..31, because the shift count wraps modulo 32 and would otherwise
             // hit a different bit.
-            if (on) m_sw |= (uint)(1 << (int)sw);
-            else m_sw &= ~(uint)(1 << (int)sw);
+            if (on) m_sw |= (uint)(1 << sw);
+            else m_sw &= ~(uint)(1 << sw);
         }
         /// <summary>
         /// Only the bits of the reset mask change: they are cleared, then lit where set has them.
@@ -84,11 +84,11 @@ namespace ucore_emulator.core.components.memory.ctrl
         /// </summary>
         public bool get_rled(uint i)
         {
-            return i < (uint)m_rledCount ? ((m_rled >> (int)i) & 1) == 1 : false;
+            return i < m_rledCount ? ((m_rled >> (int)i) & 1) == 1 : false;
         }
         public bool get_gled(uint i)
         {
-            return i < (uint)m_gledCount ? ((m_gled >> (int)i) & 1) == 1 : false;
+            return i < m_gledCount ? ((m_gled >> (int)i) & 1) == 1 : false;
         }
         /// <summary>
         /// d selects a single bit of the display word. A display index out of range reads as false.
