@@ -122,20 +122,20 @@ namespace ucore_emulator.core.components.extMemory.SDCard
                             // The image is opened for every block read with FileShare.None, so any
                             // other open handle on the file makes the open fail and marks the
                             // command failed.
-                            using (FileStream SourceStream = File.Open(m_fileName, FileMode.Open, FileAccess.Read, FileShare.None))
+                            using (FileStream sourceStream = File.Open(m_fileName, FileMode.Open, FileAccess.Read, FileShare.None))
                             {
-                                SourceStream.Seek(bytePosition, SeekOrigin.Begin);
+                                sourceStream.Seek(bytePosition, SeekOrigin.Begin);
                                 // The return value of Read is not checked, so a short read near
                                 // the end of the image leaves zeros, and all 512 bytes are still
                                 // queued.
-                                SourceStream.Read(buffer, 0, 512);
+                                sourceStream.Read(buffer, 0, 512);
 
                                 for (int i = 0; i < 512; i++)
                                 {
                                     m_readQueue.Enqueue(buffer[i]);
                                 }
 
-                                SourceStream.Close();
+                                sourceStream.Close();
                             }
 
                         }
