@@ -190,6 +190,29 @@ namespace xcore_tests
         }
 
         [Fact]
+        public void HcoreReleasedBeforeRunFetchesFromItsPcNotD0000000()
+        {
+            string file = Path.GetTempFileName();
+            // r7, as registers survive a reset and ReleasedHcoreRunsFromSdram leaves r2 = 88
+            File.WriteAllText(file, "start move r7, 77\nloop br loop\n nop\n nop\n nop\n nop\n nop\n");
+            var assembler = new HCoreAssembler(new Log()) { sourceFile = file };
+            assembler.parse(new Dictionary<string, string>(), false);
+            var words = assembler.assembleAndGetData();
+            Load(Loop);
+            // the reset pc $D0100000, or $DF100000 where ReleasedHcoreRunsFromSdram configured hcore 0
+            for (int i = 0; i < words.Count; i++)
+                foreach (uint pc in new[] { 0xD0100000u, 0xDF100000u })
+                    form.emulator.getExtBus().write(pc + 2 * (uint)i, words[i]);
+            form.emulator.getExtBus().write(0xD0000000, 0xB4000000u); // idle
+            // 0 on the shared reset line ($FF) releases the hcores before their threads start
+            form.emulator.ucore.bus.write(0x803c, 0xff);
+            form.emulator.ucore.bus.write(0x803e, 0);
+            form.emulator.ucore.bus.write(0x803f, 0);
+            Click("run");
+            Assert.True(Wait(() => form.emulator.getHCore(0).getRegValue(7) == 77));
+        }
+
+        [Fact]
         public void FrameReachesTheScreen()
         {
             // video reads SRAM from $F0000000, two RGB565 pixels a word

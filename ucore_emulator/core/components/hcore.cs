@@ -187,13 +187,16 @@ namespace ucore_emulator.core.components
 
 
             // logic
+            // The release is taken one step late: the step that first sees it still holds the core,
+            // applies the config queued before it and puts the start pc into pc_out for s0_fetch.
+            bool reset = m_reset;
             m_reset = m_hcore_ctrl.isHCoresReset();
             if (!idle)
             {
                 // Each stage reads only the current records and writes the next ones, so within a
                 // step the order does not matter except where stages share state. Fetch and decode
                 // also see s5_current, the merge stage input, as feedback.
-                s0_fetch.process(s5_current, out s1_next, m_reset);
+                s0_fetch.process(s5_current, out s1_next, reset);
                 s1_score.process(s1_current, out s2_next);
                 s2_decode.process(s2_current, out s2b_next);
                 s2b_decode.process(s2b_current, out s3_next, s5_current);
@@ -204,7 +207,7 @@ namespace ucore_emulator.core.components
             }
             // Execute and merge keep running while idle, so the core can leave idle; the earlier
             // stages are frozen.
-            s4_execute.process(fetch, s4_current, out s5_next, m_reset, out idle, out resetPending, out debugDump);
+            s4_execute.process(fetch, s4_current, out s5_next, reset, out idle, out resetPending, out debugDump);
             s5_merge.process(s5_current, out s6_next);
 
 
